@@ -1,0 +1,111 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using ArcGIS.Desktop.Core;
+using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Framework.Contracts;
+using ArcGIS.Desktop.Framework.Threading.Tasks;
+
+namespace RiMAP.UI.RibbonTools;
+/// <summary>
+/// Lists the URLs of signed-on portals. A non-empty selection switches on active_state_dm and sets
+/// MainModule.SelectedPortal.
+/// </summary>
+internal class PortalComboBox : ComboBox
+{
+    private bool _isInitialized;
+    private log4net.ILog log = MainModule.Log;
+    public PortalComboBox()
+    {
+        UpdateCombo();
+
+        // Only a non-empty saved portal URL is reselected at startup.
+        if (Properties.Settings.Default.RiMAP_Portal_Url is not null && !string.IsNullOrEmpty(
+                Properties.Settings.Default.RiMAP_Portal_Url))
+        {
+            SelectItem(Properties.Settings.Default.RiMAP_Portal_Url);
+        }
+    }
+
+    internal void SelectItem(object comboitem)
+    {
+        SelectedItem = comboitem;
+    }
+
+    internal async void PopulatePortalList()
+    {
+        var stt = new Stopwatch();
+        stt.Start();
+
+        // The portal manager is queried on the QueuedTask worker, not the UI thread.
+        await QueuedTask.Run(() =>
+        {
+            foreach (var portal in ArcGISPortalManager.Current.GetPortals())
+            {
+                if (portal.IsSignedOn())
+                {
+                    if (!ItemCollection.Contains(portal.PortalUri.ToString()))
+                    {
+                        Add(new ComboBoxItem(portal.PortalUri.ToString()));
+                    }
+                }
+            }
+            var count = ItemCollection.Count;
+        });
+        stt.Stop();
+        var _sts = stt.Elapsed;
+        log.Debug("On Ribbon POPULATEPORTALLIST took: " + _sts.TotalMilliseconds.ToString());
+    }
+
+    internal void UpdateCombo()
+    {
+        var stt = new Stopwatch();
+        stt.Start();
+
+        Clear();
+
+        PopulatePortalList();
+
+        _isInitialized = true;
+
+        Enabled = true;
+        SelectedItem = ItemCollection.FirstOrDefault();
+        stt.Stop();
+        var _sts = stt.Elapsed;
+        log.Debug("On Ribbon UPDATECOMBO took: " + _sts.TotalMilliseconds.ToString());
+
+    }
+
+    protected override void OnSelectionChange(ComboBoxItem item)
+    {
+        // too early to do anything
+        if (item == null)
+        {
+            // A null or empty item turns off the state, which disables the tools bound to it.
+            FrameworkApplication.State.Deactivate("active_state_dm");
+            return;
+        }
+        else
+        {
+            if (string.IsNullOrEmpty(item.Text))
+            {
+                FrameworkApplication.State.Deactivate("active_state_dm");
+                return;
+            }
+        }
+
+        FrameworkApplication.State.Activate("active_state_dm");
+        // Item text comes from PortalUri.ToString(), so it parses back into an absolute Uri.
+        var portalurl = new Uri(item.Text);
+        MainModule.SelectedPortal = ArcGISPortalManager.Current.GetPortal(portalurl);
+    }
+
+
+    /// <summary>
+    /// Rebuilds the list on every open, so portals signed on since the last open appear.
+    /// </summary>
+    protected override void OnDropDownOpened()
+    {
+        UpdateCombo();
+    }
+}
