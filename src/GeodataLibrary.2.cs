@@ -43,7 +43,7 @@ using System.Text.Json.Nodes;
 
 namespace RiMAP
 {
-	internal class GeodataLibrary
+	internal partial class GeodataLibrary
 	{
 
 

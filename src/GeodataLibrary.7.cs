@@ -26,7 +26,7 @@ namespace RiMAP
     /// Builds the geodatabase rows for an imported project: the project table row plus trajectory,
     /// overview, extent and location features.
     /// </summary>
-    internal class GeodataLibrary
+    internal partial class GeodataLibrary
     {
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace RiMAP
     /// Static helpers for the RiMAP geodatabase and feature service. Geodatabase access runs inside
     /// QueuedTask.Run, and schema checks publish their results through MainModule flags.
     /// </summary>
-    internal class GeodataLibrary
+    internal partial class GeodataLibrary
     {
         /// <summary>
         /// Opens the geodatabase at p_gdbPath inside a queued task, cancellable through p_cps. Any

@@ -32,7 +32,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RiMAP.Common;
 using RiMAP.Properties;
-using RiMAP.SDK;
 using RiMAP.UI.BatchGUI;
 using RiMAP.UI.CustomXaml;
 using RiMAP.UI.DMWindow;

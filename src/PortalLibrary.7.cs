@@ -17,7 +17,7 @@ using System.Threading.Tasks;
 
 namespace RiMAP
 {
-    internal class PortalLibrary
+    internal partial class PortalLibrary
     {
         /// <summary>
         /// Advances the progressor by one step per call. The token is read on the queued worker

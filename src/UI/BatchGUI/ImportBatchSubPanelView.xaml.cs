@@ -5,7 +5,6 @@ using System.Windows.Input;
 
 using ArcGIS.Core.Internal.CIM;
 
-using RiMAP.UI.GeneralGUIPieces;
 
 namespace RiMAP.UI.BatchGUI {
   /// <summary>

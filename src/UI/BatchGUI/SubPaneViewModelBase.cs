@@ -4,8 +4,6 @@ using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using Microsoft.VisualBasic.FileIO;
 using Microsoft.Win32;
-using CoreTools;
-using ProMVM;
 using System.Windows;
 
 namespace RiMAP.UI.BatchGUI

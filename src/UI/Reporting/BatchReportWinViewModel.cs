@@ -2,7 +2,6 @@ using ArcGIS.Desktop.Editing.Attributes;
 using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Mapping;
 using ArcGIS.Desktop.Mapping.Controls;
-using RiMAP.Helpers;
 using System.Windows;
 
 namespace RiMAP.UI.Reporting;
