@@ -24,6 +24,7 @@ using System.Text.RegularExpressions;
 using System.Windows.Controls;
 using System.Runtime.ExceptionServices;
 using RiMAP.Common;
+using MessageBox = ArcGIS.Desktop.Framework.Dialogs.MessageBox;
 
 namespace RiMAP.UI.BatchGUI
 {
