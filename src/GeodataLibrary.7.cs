@@ -578,7 +578,7 @@ namespace RiMAP
             {
 
 
-                TextFieldParser parser = new TextFieldParser(p_sPath) { TextFieldType = FieldType.Delimited };
+                TextFieldParser parser = new TextFieldParser(p_sPath) { TextFieldType = Microsoft.VisualBasic.FileIO.FieldType.Delimited };
                 parser.SetDelimiters(";");
                 parser.HasFieldsEnclosedInQuotes = false;
 
