@@ -6,7 +6,6 @@ namespace ArcGIS.Desktop.Editing.Events { internal static class NamespaceAnchor 
 namespace ArcGIS.Desktop.Editing.Templates { internal static class NamespaceAnchor { } }
 namespace ArcGIS.Desktop.Internal.Geoprocessing.Tools { internal static class NamespaceAnchor { } }
 namespace ArcGIS.Desktop.Internal.Layouts.Editing { internal static class NamespaceAnchor { } }
-namespace ArcGIS.Desktop.Internal.Mapping { internal static class NamespaceAnchor { } }
 namespace ArcGIS.Desktop.Internal.Mapping.CommonControls { internal static class NamespaceAnchor { } }
 namespace ArcGIS.Desktop.Layouts { internal static class NamespaceAnchor { } }
 namespace ArcGIS.Desktop.Mapping.Controls { internal static class NamespaceAnchor { } }
