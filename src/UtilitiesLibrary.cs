@@ -1196,12 +1196,12 @@ namespace RiMAP
         /// count. Local mode reads the datasets on MainModule. Portal mode queries the REST
         /// endpoint of the saved feature service URL.
         /// </summary>
-        internal static async Task<ObservableCollection<RieglProject>> GetRieglProjectsAsync(ConfigurationType configurationType)
+        internal static async Task<ObservableCollection<WelnenexProject>> GetRieglProjectsAsync(ConfigurationType configurationType)
         {
             var log = MainModule.Log;
             log.Info(".Get Riegl Projects Async. config type: " + configurationType);
             
-            var projects = new ObservableCollection<RieglProject>();
+            var projects = new ObservableCollection<WelnenexProject>();
 
             long fcTrajectoryCount = 0;
             long fcOverviewCount = 0;
@@ -1236,7 +1236,7 @@ namespace RiMAP
                     {
                         while (projCursor.MoveNext())
                         {
-                            var project = new RieglProject();
+                            var project = new WelnenexProject();
                             using (var record = projCursor.Current)
                             {
                                 var projGlobalId = record.GetGlobalID();
@@ -1376,7 +1376,7 @@ namespace RiMAP
                     foreach (var feature in jProjFeatures)
                     {
                         var attributes = (JObject)((JObject)feature).SelectToken("attributes");
-                        var project = new RieglProject();
+                        var project = new WelnenexProject();
 
                         // Enterprise services return lowercase attribute names. ArcGIS Online
                         // keeps the stored case, so each branch reads a different spelling.

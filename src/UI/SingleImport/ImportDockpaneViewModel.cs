@@ -14,7 +14,6 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
-using RiMAP.Common.ConnectToDatabase;
 using System.IO;
 using System.Runtime.InteropServices.ComTypes;
 using log4net.Repository.Hierarchy;
@@ -81,7 +80,7 @@ namespace RiMAP.UI.SingleImport
             UtilitiesLibrary.ConfigureLogging("Single Data Import");
             MainModule.ImportDockpane = this;
 
-            IReadOnlyCollection<DataHolder> item = MainModule.ListOfScanRecords;
+            IReadOnlyCollection<rppScanRecord> item = MainModule.ListOfScanRecords;
 
             UtilitiesLibrary.RunOnUiThread(() =>
             {
