@@ -367,6 +367,118 @@ namespace RiMAP
         }
 
         // ---------------------------------------------------------------------------------------------------------------------------------------------------------
+        /// <summary>
+        /// Builds the applyEdits-style JSON array for a sync, with the same five layer entries as
+        /// CreatePublishEditsObjectAsync (project, location, trajectory, extent, overview), each
+        /// holding adds, updates and deletes. Projects are matched by GlobalID, because the edits
+        /// are applied with useGlobalIds. Returns an empty string when there is nothing to sync.
+        /// </summary>
+        internal static async Task<string> CreateSyncEditsObjectAsync(ObservableCollection<WelnenexProject> localProjects, ObservableCollection<WelnenexProject> portalProjects, Dictionary<Guid, short> dctDashboardProjects, Dictionary<Guid, short> dctSearcherProjects, CancelableProgressor cp)
+        {
+            ILog log = MainModule.Log;
+            log.Debug("...Create Sync Edits Object Async...");
+            string str = String.Empty;
+
+            try
+            {
+                ObservableCollection<WelnenexProject> addProjects = new ObservableCollection<WelnenexProject>();
+                ObservableCollection<WelnenexProject> updateProjects = new ObservableCollection<WelnenexProject>();
+                List<string> deleteGlobalIds = new List<string>();
+
+                foreach (WelnenexProject item in localProjects)
+                {
+                    // A re-import gives the project a new GlobalID, so a portal project of the
+                    // same name with another GlobalID is deleted below and the local one added.
+                    WelnenexProject portalItem = portalProjects.LastOrDefault(p => p.ProjectId == item.ProjectId);
+                    if (portalItem == null)
+                    {
+                        addProjects.Add(item);
+                        log.Debug($"   ___project {item.ProjectName} ({item.ProjectId}) is not in the portal and was put on the 'add' list...");
+                        continue;
+                    }
+
+                    // Same defaults as the publish edits: 1 when the GlobalID is not a key.
+                    short projectIndash = dctDashboardProjects.ContainsKey(item.ProjectId) ? dctDashboardProjects[item.ProjectId] : (short)1;
+                    short projectInsearcher = dctSearcherProjects.ContainsKey(item.ProjectId) ? dctSearcherProjects[item.ProjectId] : (short)1;
+
+                    // The local copy changed when its rpp last modified date or its trajectory
+                    // count differs from the portal's, the checks the DM table makes. A changed
+                    // dashboard or searcher choice is sent as an update as well.
+                    if (item.RppLastModifiedDateTime != portalItem.RppLastModifiedDateTime
+                        || item.TrajectoryCount != portalItem.TrajectoryCount
+                        || projectIndash != portalItem.AvInProjectsDash
+                        || projectInsearcher != portalItem.AvInSearcher)
+                    {
+                        updateProjects.Add(item);
+                        log.Debug($"   ___project {item.ProjectName} ({item.ProjectId}) changed and was put on the 'update' list...");
+                    }
+                }
+
+                foreach (WelnenexProject item in portalProjects)
+                {
+                    if (!localProjects.Any(p => p.ProjectId == item.ProjectId))
+                    {
+                        // Same braced, upper-case form as the globalid attribute of the adds.
+                        deleteGlobalIds.Add("{" + item.ProjectId.ToString().ToUpper() + "}");
+                        log.Debug($"   ___project {item.ProjectName} ({item.ProjectId}) is no longer local and was put on the 'delete' list...");
+                    }
+                }
+
+                if (addProjects.Count == 0 && updateProjects.Count == 0 && deleteGlobalIds.Count == 0)
+                {
+                    log.Info("_Create Sync Edits Object Async_ nothing to synchronize");
+                    return str;
+                }
+
+                // The publish edits give the layer entries with the adds, read from the local
+                // geodatabase on the QueuedTask. Updates carry the same features, so the adds
+                // built for the changed projects become the updates.
+                JArray edits = JArray.Parse(await CreatePublishEditsObjectAsync(addProjects, dctDashboardProjects, dctSearcherProjects, cp));
+                JArray updateEdits = null;
+                if (updateProjects.Count > 0)
+                {
+                    updateEdits = JArray.Parse(await CreatePublishEditsObjectAsync(updateProjects, dctDashboardProjects, dctSearcherProjects, cp));
+                }
+
+                for (int i = 0; i < edits.Count; i++)
+                {
+                    JObject layer = (JObject)edits[i];
+                    JArray updates = new JArray();
+                    if (updateEdits != null)
+                    {
+                        foreach (JToken feature in (JArray)updateEdits[i]["adds"])
+                        {
+                            updates.Add(feature);
+                        }
+                    }
+                    layer.Add(new JProperty("updates", updates));
+
+                    // The project entry comes first. Deleting a project deletes its extent,
+                    // location, overview and trajectories through the composite relationship
+                    // classes, so only the project GlobalIDs are listed.
+                    JArray deletes = new JArray();
+                    if (i == 0)
+                    {
+                        foreach (string globalId in deleteGlobalIds)
+                        {
+                            deletes.Add(globalId);
+                        }
+                    }
+                    layer.Add(new JProperty("deletes", deletes));
+                }
+
+                log.Info($"_Create Sync Edits Object Async_ adds: {addProjects.Count}, updates: {updateProjects.Count}, deletes: {deleteGlobalIds.Count}");
+                str = JsonConvert.SerializeObject(edits);
+            }
+            catch (Exception ex)
+            {
+                log.Error("Error was caught on GeodataLibrary.CreateSyncEditsObjectAsync(): " + ex.ToString());
+                throw new Exception("Something went wrong while synchronizing the feature service.");
+            }
+            return str;
+        }
+
+        // ---------------------------------------------------------------------------------------------------------------------------------------------------------
         internal static async Task<string> CheckDBPathAndAddAsync(string dbPath, string gdbType, CancelableProgressor p_cp)
         {
             // Returns dbPath when the database was handled and added to the current project.
