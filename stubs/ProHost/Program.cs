@@ -8,6 +8,11 @@ using System.Xml.Linq;
 using ArcGIS.Desktop.Core;
 using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Framework.Contracts;
+using log4net;
+using log4net.Appender;
+using log4net.Config;
+using log4net.Core;
+using log4net.Layout;
 
 namespace ProHost
 {
@@ -24,6 +29,11 @@ namespace ProHost
             string addInFolder = Path.GetDirectoryName(addIn.Location);
             string damlPath = Path.Combine(addInFolder, "Config.daml");
             Console.WriteLine($"Reading {damlPath}");
+
+            // The module logs through log4net and catches its own errors; those are shown here.
+            var appender = new ConsoleAppender { Layout = new PatternLayout("  module log: %level %message%newline"), Threshold = Level.Error };
+            appender.ActivateOptions();
+            BasicConfigurator.Configure(LogManager.GetRepository(addIn), appender);
             XElement daml = XDocument.Load(damlPath).Root;
             defaultNamespace = (string)daml.Attribute("defaultNamespace");
 
@@ -116,7 +126,8 @@ namespace ProHost
             catch (Exception ex)
             {
                 Exception inner = ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
-                string wpf = inner is FileNotFoundException fnf && (fnf.FileName ?? string.Empty).StartsWith("Presentation") ? "reaches WPF, not run here: " : "failed: ";
+                string file = (inner as FileNotFoundException)?.FileName ?? string.Empty;
+                string wpf = file.StartsWith("Presentation") || file.StartsWith("Microsoft.VisualBasic.Forms") ? "reaches WPF / Windows Forms, not run here: " : "failed: ";
                 Console.WriteLine($"{name}: {wpf}{inner.GetType().Name}: {inner.Message.Split('\n')[0].Trim()}");
             }
         }
