@@ -1138,7 +1138,7 @@ namespace RiMAP
             catch (Exception ex)
             {
                 readTest = false;
-                return Tuple.Create<bool, string, string, string, string, string>(readTest, outputString2, outputString3, outputString4.ToString(), outputString5, ex.Message + "Additionally: " + outputString1);
+                return Tuple.Create<bool, string, string, string, string, string>(readTest, outputString2, outputString3, outputString4.ToString(), "0", ex.Message + "Additionally: " + outputString1);
             }
         }
 
