@@ -465,7 +465,7 @@ namespace RiMAP
                 AddItemResponse addItemResult = taskAddItem.Result;
                 if (!addItemResult.success)
                 {
-                    new Tuple<bool, string>(false, "Projects web map could not be added.");
+                    return new Tuple<bool, string>(false, "Projects web map could not be added.");
                 }
                 else
                 {
@@ -534,7 +534,7 @@ namespace RiMAP
                 addItemResult = taskAddItem2.Result;
                 if (!addItemResult.success)
                 {
-                    new Tuple<bool, string>(false, "Searcher web map could not be added.");
+                    return new Tuple<bool, string>(false, "Searcher web map could not be added.");
                 }
                 else
                 {
@@ -807,7 +807,7 @@ namespace RiMAP
                 updatedItemResult = taskUpdateItem4.Result;
                 if (!updatedItemResult.success)
                 {
-                    new Tuple<bool, string>(false, "Could not update Searcher App item. Error message: " + updatedItemResult.error.message);
+                    return new Tuple<bool, string>(false, "Could not update Searcher App item. Error message: " + updatedItemResult.error.message);
                 }
 
                 log.Info($"Searcher App updated.");
