@@ -1,29 +1,11 @@
-using System.Collections.Generic;
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
+using ArcGIS.Desktop.Framework.Contracts;
 
 namespace RiMAP.Common;
 
 /// <summary>
-/// Plain INotifyPropertyChanged base for row models that are not ArcGIS plug-ins. SetProperty
-/// stores the value and raises PropertyChanged only when the value changed.
+/// Bindable base for row models that are not ArcGIS plug-ins. SetProperty and the change
+/// notification come from ArcGIS Pro's PropertyChangedBase.
 /// </summary>
-public abstract class BindableBase : INotifyPropertyChanged
+public abstract class BindableBase : PropertyChangedBase
 {
-    public event PropertyChangedEventHandler PropertyChanged;
-
-    protected bool SetProperty<T>(ref T storage, T value, [CallerMemberName] string propertyName = null)
-    {
-        if (EqualityComparer<T>.Default.Equals(storage, value))
-            return false;
-
-        storage = value;
-        OnPropertyChanged(propertyName);
-        return true;
-    }
-
-    protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
-    {
-        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-    }
 }

@@ -134,13 +134,6 @@ namespace RiMAP.Tests
                 MainModule.PortalType = "AGOL";
                 MainModule.FSlayers.Clear();
                 MainModule.WorkspaceFolder = null;
-                MainModule.LocalProjectTbl = null;
-                MainModule.LocalTrajectoryFC = null;
-                MainModule.LocalOverviewFC = null;
-                MainModule.LocalExtentFC = null;
-                MainModule.LocalExtentProjectRC = null;
-                MainModule.LocalOverviewProjectRC = null;
-                MainModule.LocalTrajectoryProjectRC = null;
                 MainModule.rimapFeatureServiceItemId = MainModule.rimapFeatureServiceName = MainModule.rimapFeatureServiceUrl = string.Empty;
                 MainModule.rimapProjectsWebMapItemId = MainModule.rimapSearcherWebMapItemId = string.Empty;
                 MainModule.rimapSearcherAppItemID = MainModule.rimapDashboardItemID = MainModule.rimapStatusDashboardItemID = string.Empty;

@@ -39,14 +39,6 @@ namespace RiMAP.Tests
         {
             ws?.Dispose();
             MainModule.FSlayers.Clear();
-            MainModule.LocalGeodatabase = null;
-            MainModule.LocalProjectTbl = null;
-            MainModule.LocalTrajectoryFC = null;
-            MainModule.LocalOverviewFC = null;
-            MainModule.LocalExtentFC = null;
-            MainModule.LocalExtentProjectRC = null;
-            MainModule.LocalOverviewProjectRC = null;
-            MainModule.LocalTrajectoryProjectRC = null;
         }
 
         // The workspace's projects as the DM window reads them (UtilitiesLibrary.GetRieglProjectsAsync, Local).

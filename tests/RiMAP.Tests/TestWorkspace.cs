@@ -192,6 +192,13 @@ namespace RiMAP.Tests
             MainModule.OverwriteFlag = false;
             MainModule.GeodatabasePath = string.Empty;
             MainModule.LocalGeodatabase = null;
+            MainModule.LocalProjectTbl = null;
+            MainModule.LocalTrajectoryFC = null;
+            MainModule.LocalOverviewFC = null;
+            MainModule.LocalExtentFC = null;
+            MainModule.LocalExtentProjectRC = null;
+            MainModule.LocalOverviewProjectRC = null;
+            MainModule.LocalTrajectoryProjectRC = null;
             Settings.Default.RiMAP_SelectedDatabase_Path = string.Empty;
             QueuedTask.Run(() => Geoprocessing.ExecuteToolAsync("management.delete", Geoprocessing.MakeValueArray(GdbPath), null, null, null, GPExecuteToolFlags.None).Wait()).Wait();
             if (Directory.Exists(Folder))
