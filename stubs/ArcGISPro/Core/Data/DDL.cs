@@ -39,13 +39,9 @@ namespace ArcGIS.Core.Data.DDL
         public bool HasZ { get; set; }
     }
 
-    public abstract class Description
+    public class TableDescription
     {
         public string Name { get; protected set; }
-    }
-
-    public class TableDescription : Description
-    {
         public TableDescription(string name, IEnumerable<FieldDescription> fieldDescriptions)
         {
             Name = name; FieldDescriptions = fieldDescriptions.ToList();
@@ -65,20 +61,18 @@ namespace ArcGIS.Core.Data.DDL
         public ShapeDescription ShapeDescription { get; }
     }
 
-    /// <summary>Collects create and delete operations; Build applies them all, or none when one of them fails.</summary>
+    /// <summary>Collects create operations; Build applies them all, or none when one of them fails.</summary>
     public class SchemaBuilder
     {
         private readonly Geodatabase _geodatabase;
-        private readonly List<(bool create, Description description)> _operations = new List<(bool, Description)>();
+        private readonly List<TableDescription> _operations = new List<TableDescription>();
         private readonly List<string> _errors = new List<string>();
 
         public SchemaBuilder(Geodatabase geodatabase) { _geodatabase = geodatabase; }
 
         public IReadOnlyList<string> ErrorMessages => _errors;
 
-        public void Create(TableDescription tableDescription) => _operations.Add((true, tableDescription));
-
-        public void Delete(Description description) => _operations.Add((false, description));
+        public void Create(TableDescription tableDescription) => _operations.Add(tableDescription);
 
         public bool Build()
         {
@@ -87,15 +81,13 @@ namespace ArcGIS.Core.Data.DDL
             lock (GdbStore.Sync)
             {
                 var names = new HashSet<string>(store.Tables.Select(t => t.Name).Concat(store.Relationships.Select(r => r.Name)), StringComparer.OrdinalIgnoreCase);
-                foreach (var (create, description) in _operations)
+                foreach (var td in _operations)
                 {
-                    if (string.IsNullOrWhiteSpace(description.Name))
+                    if (string.IsNullOrWhiteSpace(td.Name))
                         _errors.Add("A dataset name is empty.");
-                    else if (create && !names.Add(description.Name))
-                        _errors.Add($"The dataset '{description.Name}' already exists.");
-                    else if (!create && !names.Remove(description.Name))
-                        _errors.Add($"The dataset '{description.Name}' does not exist.");
-                    else if (create && description is TableDescription td)
+                    else if (!names.Add(td.Name))
+                        _errors.Add($"The dataset '{td.Name}' already exists.");
+                    else
                     {
                         var dup = td.FieldDescriptions.GroupBy(f => f.Name, StringComparer.OrdinalIgnoreCase).FirstOrDefault(g => g.Count() > 1);
                         if (dup != null)
@@ -105,15 +97,8 @@ namespace ArcGIS.Core.Data.DDL
                 if (_errors.Count > 0)
                     return false;
 
-                foreach (var (create, description) in _operations)
+                foreach (var td in _operations)
                 {
-                    if (!create)
-                    {
-                        store.Tables.RemoveAll(t => string.Equals(t.Name, description.Name, StringComparison.OrdinalIgnoreCase));
-                        store.Relationships.RemoveAll(r => string.Equals(r.Name, description.Name, StringComparison.OrdinalIgnoreCase));
-                        continue;
-                    }
-                    var td = (TableDescription)description;
                     var data = new TableData { Name = td.Name, AliasName = td.AliasName ?? td.Name };
                     data.Fields.AddRange(td.FieldDescriptions.Select(f => f.ToField()));
                     if (td is FeatureClassDescription fcd)

@@ -170,9 +170,5 @@ namespace ArcGIS.Core.Data
 
         public override string GetName() => _data.Name;
         public override DatasetType DatasetType => DatasetType.RelationshipClass;
-        public string GetOriginClass() => _data.Origin;
-        public string GetDestinationClass() => _data.Destination;
-        public string GetOriginKeyField() => _data.OriginPrimaryKey;
-        public string GetOriginForeignKeyField() => _data.OriginForeignKey;
     }
 }

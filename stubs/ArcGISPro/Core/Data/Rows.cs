@@ -91,16 +91,6 @@ namespace ArcGIS.Core.Data
             return i < 0 || _values[i] == null ? Guid.Empty : Guid.Parse((string)_values[i]);
         }
 
-        public void Store()
-        {
-            lock (GdbStore.Sync)
-            {
-                if (!Table.Data.Rows.Contains(_stored))
-                    throw new GeodatabaseException("The row no longer exists.");
-                Array.Copy(_values, _stored, _values.Length);
-            }
-        }
-
         public void Delete()
         {
             lock (GdbStore.Sync)
@@ -120,7 +110,6 @@ namespace ArcGIS.Core.Data
 
         public Geometry.Geometry GetShape() => (Geometry.Geometry)this[ShapeIndex];
 
-        public void SetShape(Geometry.Geometry shape) => this[ShapeIndex] = shape;
     }
 
     public sealed class RowCursor : IDisposable
