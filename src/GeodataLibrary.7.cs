@@ -218,6 +218,8 @@ namespace RiMAP
                 log.Info($"Total number of unique Records: {recordListCount.Count()}");
                 log.Info($"Total number of records in the RecordsDict: {MainModule.Recordsdict.Count()}");
 
+                //! capture time of the records, divided by the scanning system divisor
+                MainModule.TotalCaptureTime = UtilitiesLibrary.TotalCaptureDuration(UtilitiesLibrary.CalculateDivisor(ocScannerDescription));
 
                 //Create feature classes
                 var taskEditGeodatabaseObjects = EditGeodatabaseObjectsAsync(mainGdb, dictScanRecords, ocScannerDescription, projectInfoItems, sr, p_cp);

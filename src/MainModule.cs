@@ -2402,7 +2402,7 @@ namespace RiMAP
 
                                 lock (_lockItemCollection)
                                 {
-                                    if (!ListOfScanRecords.Any(x => x.RDBName == rdsXName))
+                                    if (!ListOfScanRecords.Any(x => x.RDBXName == rdsXName))
                                     {
                                         ListOfScanRecords.Add(new rppScanRecord
                                         {
@@ -3769,7 +3769,7 @@ namespace RiMAP
 
                                 lock (_lockItemCollection)
                                 {
-                                    if (!ListOfScanRecords.Any(x => x.RDBName == rdsXName))
+                                    if (!ListOfScanRecords.Any(x => x.RDBXName == rdsXName))
                                     {
                                         ListOfScanRecords.Add(new rppScanRecord
                                         {

@@ -53,7 +53,7 @@ namespace RiMAP
             log.Debug(".Test For Folder.");
 
             var insGpsFolder = "05_INS-GPS_PROC";
-            var rieglFolder = "06_RIEGL_PROC";
+            var rieglFolder = "06_WELNENEX_PROC";
 
             // track success of the directory test.
             var testResult = new Tuple<Boolean, String>(true, "05_INS-GPS_PROC");
@@ -82,12 +82,12 @@ namespace RiMAP
                     testResult = new Tuple<Boolean, String>(true, "05_INS_GPS_PROC");
                 }
             }
-            // 06_RIEGL_PROC folder must be present.
+            // 06_WELNENEX_PROC folder must be present.
             if (!Directory.Exists(dirRiegl))
             {
-                log.Error("     No 06_RIEGL_PROC folder found.");
+                log.Error("     No 06_WELNENEX_PROC folder found.");
                 MainModule._populateProblem += "\n    • Could not find " + rieglFolder + " folder.";
-                MainModule.AddToBatchErrorList("Validate", MainModule.MainRppItemPath, "This project is invalid because a required subfolder (06_RIEGL_PROC) was not found.", "", "detail");
+                MainModule.AddToBatchErrorList("Validate", MainModule.MainRppItemPath, "This project is invalid because a required subfolder (06_WELNENEX_PROC) was not found.", "", "detail");
                 testResult = new Tuple<Boolean, String>(false, "");
             }
             return testResult;

@@ -112,7 +112,7 @@ namespace RiMAP.Tests
             // 10 m in feet (0.3048 Meters/Unit) is about 32.81; an unknown unit throws.
             ShippedFiles.Place(@"Resources\EsriDefaultUnits.json");
             var metres = new rppSensorDescription { ScannerType = "VMX-450", ScannerBufferValue = 10, ScannerBufferUnit = "m" };
-            MainModule.CurrentUnits = "Feet";
+            MainModule.CurrentUnits = "Foot";
             Assert.Equal(32.81, UtilitiesLibrary.CalculateBufferDist(metres, 100), 2);
             MainModule.CurrentUnits = "Furlongs";
             Assert.ThrowsAny<Exception>(() => UtilitiesLibrary.CalculateBufferDist(metres, 100));

@@ -106,6 +106,50 @@ namespace RiMAP.Tests
         }
 
         [Fact]
+        public async Task ImportPofProject_TakesTheCaptureTimeFromTheRecordDurations()
+        {
+            // Two records of 00:30:00 from one circular scanner (divisor 2): 00:30:00, and 36 km in it is 72 km/h.
+            using TestWorkspace ws = await TestWorkspace.CreateAsync();
+            ws.Scanner.ScanPattern = "circular";
+            ws.PofPath = true;
+            await ws.ImportProjectAsync("Alpha", (16.0, 48.0), (16.5, 48.2));
+
+            var project = Assert.Single(await RowsAsync(await ws.OpenAsync(), S.RiMAP_Table_Name_Project));
+            Assert.Equal("00:30:00", project["TotalCaptureTime"]);
+            Assert.Equal(72.0, project["AvgCaptureSpeed"]);
+        }
+
+        [Fact]
+        public async Task ImportProject_WithAScannerInMetres_BuffersTheTrajectoryInTheHostsUnit()
+        {
+            // The VUX-100's table entry is 160 m; the host's default unit is the one PopulateLists reads.
+            ShippedFiles.Place(@"Resources\WelnenexScanners.json");
+            ShippedFiles.Place(@"Resources\EsriDefaultUnits.json");
+            var details = RppLibrary.RetrieveScannerSystemDetails("VUX-100");
+            using TestWorkspace ws = await TestWorkspace.CreateAsync();
+            ws.Scanner = new rppSensorDescription { ScannerName = "Scanner1", ScannerType = "VUX-100", ScannerBufferValue = details.Item1, ScannerBufferUnit = details.Item2, ScannerCategory = details.Item3, ScannerSerialNumber = "S1" };
+            MainModule.CurrentUnits = ArcGIS.Desktop.Internal.Core.DisplayUnitEnvironment.GetEnvironment.DefaultMapLinearUnit.DisplayName;
+            try
+            {
+                Guid id = await ws.ImportProjectAsync("Alpha", (16.0, 48.0));
+
+                // The trajectory is projected to Web Mercator metres (16 degrees east is 1781111.85 m) and
+                // the overview is its extent grown by 160 m on each side.
+                Geodatabase gdb = await ws.OpenAsync();
+                string key = "{" + id.ToString().ToUpper() + "}";
+                Envelope line = ((Polyline)Assert.Single(await RowsAsync(gdb, S.RiMAP_FeatureClass_Name_Trajectory, $"ProjectId = '{key}'"))["Shape"]).Extent;
+                Envelope overview = ((Polygon)Assert.Single(await RowsAsync(gdb, S.RiMAP_FeatureClass_Name_Overview, $"ProjectId = '{key}'"))["Shape"]).Extent;
+                Assert.Equal(1781111.85, line.XMin, 2);
+                Assert.Equal(line.Width + 320, overview.Width, 6);
+                Assert.Equal(line.Height + 320, overview.Height, 6);
+            }
+            finally
+            {
+                MainModule.CurrentUnits = null;
+            }
+        }
+
+        [Fact]
         public async Task ImportProject_WithOverwrite_ReplacesTheEarlierImportOfThatProject()
         {
             using TestWorkspace ws = await TestWorkspace.CreateAsync();

@@ -125,6 +125,29 @@ namespace RiMAP.Tests
         }
 
         [Fact]
+        public void TestForFolderAcceptsTheProcessingFoldersTheReadersUse()
+        {
+            // The readers' layout: folder + @"\05_INS-GPS_PROC" and @"\06_WELNENEX_PROC" (on Linux, names holding the backslash).
+            string project = Path.Combine(_folder, "proj");
+            Directory.CreateDirectory(project + @"\05_INS-GPS_PROC");
+            Directory.CreateDirectory(project + @"\06_WELNENEX_PROC");
+            string other = Path.Combine(_folder, "other");
+            Directory.CreateDirectory(other + @"\05_INS-GPS_PROC");
+            try
+            {
+                Assert.Equal(Tuple.Create(true, "05_INS-GPS_PROC"), UtilitiesLibrary.TestForFolder(project));
+                Assert.Equal("", MainModule._populateProblem);
+
+                Assert.Equal(Tuple.Create(false, ""), UtilitiesLibrary.TestForFolder(other));
+                Assert.Contains("Could not find 06_WELNENEX_PROC folder.", MainModule._populateProblem);
+            }
+            finally
+            {
+                MainModule._populateProblem = "";
+            }
+        }
+
+        [Fact]
         public void FindImageryFilesCountsRawImagesAndLadybugFolders()
         {
             // The code looks in folder + @"\04_CAM_RAW\", on Linux one directory whose name holds the backslashes.

@@ -35,6 +35,13 @@ namespace RiMAP.Tests
         internal string GdbPath { get; }
         internal CancelableProgressor Progressor { get; } = new CancelableProgressorSource().Progressor;
 
+        /// <summary>The scanner of every imported project: a buffer angle unless a test gives another scanner.</summary>
+        internal rppSensorDescription Scanner { get; set; } = new rppSensorDescription { ScannerName = "Scanner1", ScannerType = ScannerType, ScannerBufferValue = 60, ScannerBufferUnit = "degree", ScannerCategory = ProjectType, ScannerSerialNumber = "S1" };
+
+        /// <summary>When set, the capture time is not given but set as the POF path (GenerateFeaturesPOFAsync)
+        /// sets it before EditGeodatabaseObjectsAsync.</summary>
+        internal bool PofPath { get; set; }
+
         private TestWorkspace(string folder, string gdbPath)
         {
             Folder = folder;
@@ -116,10 +123,7 @@ namespace RiMAP.Tests
             MainModule.TotalCaptureDistance = CaptureDistance;
             MainModule.TotalCaptureTime = CaptureTime;
 
-            var sensors = new ObservableCollection<rppSensorDescription>
-            {
-                new rppSensorDescription { ScannerName = "Scanner1", ScannerType = ScannerType, ScannerBufferValue = 60, ScannerBufferUnit = "degree", ScannerCategory = ProjectType, ScannerSerialNumber = "S1" }
-            };
+            var sensors = new ObservableCollection<rppSensorDescription> { Scanner };
             var project = new rppProject { ProjectName = projectName, AcquisitionDateTime = AcquisitionDateTime, LastModifiedDate = LastModifiedDate, RDBCount = RdbCount, RawRXPCount = 1 };
             var projectItems = new ObservableCollection<rppProject> { project };
             MainModule.ListOfProjectInfo.Add(project);
@@ -145,6 +149,8 @@ namespace RiMAP.Tests
                 records.Add(tempFile, record);
             }
             MainModule.RecordCount = records.Count;
+            if (PofPath)
+                MainModule.TotalCaptureTime = UtilitiesLibrary.TotalCaptureDuration(UtilitiesLibrary.CalculateDivisor(sensors));
 
             Geodatabase gdb = await OpenAsync();
             if (!await GeodataLibrary.EditGeodatabaseObjectsAsync(gdb, records, sensors, projectItems, SpatialReferences.WebMercator, Progressor))

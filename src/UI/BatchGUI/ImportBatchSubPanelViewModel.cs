@@ -1092,8 +1092,8 @@ namespace RiMAP.UI.BatchGUI
                 MessageBoxManager.Cancel = "Cancel";
                 // Register relabels the standard buttons until Unregister. The Show call has to
                 // stay between the two so that only this box gets the custom labels.
-                MessageBoxManager.Yes = "Include";
-                MessageBoxManager.No = "Remove";
+                MessageBoxManager.Yes = "Remove";
+                MessageBoxManager.No = "Include";
                 MessageBoxManager.Register();
                 MessageBoxResult result = MessageBox.Show("Some (but not all) of the selected projects already exist in this workspace. Do you want to remove these existing projects from the list?", "Projects Already Exist", MessageBoxButton.YesNoCancel);
                 MessageBoxManager.Unregister();

@@ -1,4 +1,4 @@
-// Stand-in for ArcGIS Pro: ArcGIS.Core.Geometry types that keep their coordinates and spatial reference (no GIS maths).
+// Stand-in for ArcGIS Pro: ArcGIS.Core.Geometry types that keep their coordinates and spatial reference.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -72,7 +72,8 @@ namespace ArcGIS.Core.Geometry
         /// <summary>Writes the geometry as Esri JSON.</summary>
         public string ToJson() => GeometryJson.Write(this);
 
-        internal abstract Geometry WithSpatialReference(SpatialReference sr);
+        /// <summary>The geometry with each coordinate passed through map, under the given spatial reference.</summary>
+        internal abstract Geometry WithSpatialReference(SpatialReference sr, Func<Coordinate3D, Coordinate3D> map);
     }
 
     public sealed class MapPoint : Geometry
@@ -89,7 +90,11 @@ namespace ArcGIS.Core.Geometry
         public override bool IsEmpty => double.IsNaN(X);
         public override Envelope Extent => new Envelope(X, Y, X, Y, SpatialReference);
 
-        internal override Geometry WithSpatialReference(SpatialReference sr) => new MapPoint(X, Y, Z, HasZ, sr);
+        internal override Geometry WithSpatialReference(SpatialReference sr, Func<Coordinate3D, Coordinate3D> map)
+        {
+            Coordinate3D c = map(new Coordinate3D(X, Y, Z));
+            return new MapPoint(c.X, c.Y, c.Z, HasZ, sr);
+        }
     }
 
     public sealed class Envelope : Geometry
@@ -127,7 +132,11 @@ namespace ArcGIS.Core.Geometry
             return new Envelope(Math.Min(XMin, other.XMin), Math.Min(YMin, other.YMin), Math.Max(XMax, other.XMax), Math.Max(YMax, other.YMax), SpatialReference);
         }
 
-        internal override Geometry WithSpatialReference(SpatialReference sr) => new Envelope(XMin, YMin, XMax, YMax, sr);
+        internal override Geometry WithSpatialReference(SpatialReference sr, Func<Coordinate3D, Coordinate3D> map)
+        {
+            Coordinate3D min = map(new Coordinate3D(XMin, YMin, 0)), max = map(new Coordinate3D(XMax, YMax, 0));
+            return new Envelope(min.X, min.Y, max.X, max.Y, sr);
+        }
 
         internal List<Coordinate3D> Ring() => new List<Coordinate3D>
         {
@@ -164,7 +173,7 @@ namespace ArcGIS.Core.Geometry
     {
         internal Polyline(IEnumerable<IEnumerable<Coordinate3D>> paths, bool hasZ, SpatialReference sr) : base(paths, hasZ, sr) { }
         public override GeometryType GeometryType => GeometryType.Polyline;
-        internal override Geometry WithSpatialReference(SpatialReference sr) => new Polyline(Parts3D, HasZ, sr);
+        internal override Geometry WithSpatialReference(SpatialReference sr, Func<Coordinate3D, Coordinate3D> map) => new Polyline(Parts3D.Select(p => p.Select(map)), HasZ, sr);
     }
 
     public sealed class Polygon : Multipart
@@ -172,7 +181,7 @@ namespace ArcGIS.Core.Geometry
         /// <summary>Rings are closed: a ring whose last point differs from its first gets the first point again.</summary>
         internal Polygon(IEnumerable<IEnumerable<Coordinate3D>> rings, bool hasZ, SpatialReference sr) : base(rings.Select(Close), hasZ, sr) { }
         public override GeometryType GeometryType => GeometryType.Polygon;
-        internal override Geometry WithSpatialReference(SpatialReference sr) => new Polygon(Parts3D, HasZ, sr);
+        internal override Geometry WithSpatialReference(SpatialReference sr, Func<Coordinate3D, Coordinate3D> map) => new Polygon(Parts3D.Select(p => p.Select(map)), HasZ, sr);
 
         private static IEnumerable<Coordinate3D> Close(IEnumerable<Coordinate3D> ring)
         {

@@ -1,4 +1,4 @@
-// Stand-in for ArcGIS Pro: GeometryEngine with plain behaviour that keeps coordinates, and Esri JSON geometry reading/writing.
+// Stand-in for ArcGIS Pro: GeometryEngine with plain behaviour (projection between WGS84 and Web Mercator only), and Esri JSON geometry reading/writing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,12 +18,21 @@ namespace ArcGIS.Core.Geometry
 
         public Geometry ImportFromJson(JsonImportFlags flags, string json) => GeometryJson.Read(json);
 
-        /// <summary>No reprojection maths: the same coordinates with the new spatial reference.</summary>
+        private const double EarthRadius = 6378137.0;
+
+        /// <summary>Projects between WGS84 and Web Mercator with the spherical formulas; other pairs keep their coordinates.</summary>
         public Geometry Project(Geometry geometry, SpatialReference outputSpatialReference)
         {
             if (geometry == null)
                 throw new ArgumentNullException(nameof(geometry));
-            return geometry.WithSpatialReference(outputSpatialReference);
+            int from = geometry.SpatialReference?.Wkid ?? 0, to = outputSpatialReference?.Wkid ?? 0;
+            if (from == 4326 && to == 3857)
+                return geometry.WithSpatialReference(outputSpatialReference, c => new Coordinate3D(
+                    EarthRadius * c.X * Math.PI / 180, EarthRadius * Math.Log(Math.Tan(Math.PI / 4 + c.Y * Math.PI / 360)), c.Z));
+            if (from == 3857 && to == 4326)
+                return geometry.WithSpatialReference(outputSpatialReference, c => new Coordinate3D(
+                    c.X / EarthRadius * 180 / Math.PI, (2 * Math.Atan(Math.Exp(c.Y / EarthRadius)) - Math.PI / 2) * 180 / Math.PI, c.Z));
+            return geometry.WithSpatialReference(outputSpatialReference, c => c);
         }
 
         /// <summary>A plain polygon around the line: its extent widened by the distance.</summary>

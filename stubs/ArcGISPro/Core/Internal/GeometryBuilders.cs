@@ -8,7 +8,7 @@ namespace ArcGIS.Core.Internal.Geometry
     {
         /// <summary>The same corners with the given spatial reference.</summary>
         public static Envelope CreateEnvelope(Envelope envelope, SpatialReference spatialReference) =>
-            (Envelope)GeometryEngine.Instance.Project(envelope, spatialReference);
+            (Envelope)envelope.WithSpatialReference(spatialReference, c => c);
     }
 
     public static class PolygonBuilder

@@ -78,6 +78,12 @@ namespace ArcGIS.Desktop.Framework
     {
         private readonly Dictionary<string, DockPane> _panes = new Dictionary<string, DockPane>();
 
+        /// <summary>Holds the host's own Contents pane from the start.</summary>
+        public DockPaneManager()
+        {
+            Add("esri_core_contentsDockPane", new DockPane { ID = "esri_core_contentsDockPane" });
+        }
+
         /// <summary>Host: registers a dock pane under its id.</summary>
         public void Add(string id, DockPane pane)
         {
