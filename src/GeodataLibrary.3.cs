@@ -371,7 +371,7 @@ namespace RiMAP
         /// Builds the applyEdits-style JSON array for a sync, with the same five layer entries as
         /// CreatePublishEditsObjectAsync (project, location, trajectory, extent, overview), each
         /// holding adds, updates and deletes. Projects are matched by GlobalID, because the edits
-        /// are applied with useGlobalIds. Returns an empty string when there is nothing to sync.
+        /// are applied with useGlobalIds. With nothing to sync, the entries hold empty lists.
         /// </summary>
         internal static async Task<string> CreateSyncEditsObjectAsync(ObservableCollection<WelnenexProject> localProjects, ObservableCollection<WelnenexProject> portalProjects, Dictionary<Guid, short> dctDashboardProjects, Dictionary<Guid, short> dctSearcherProjects, CancelableProgressor cp)
         {
@@ -422,12 +422,6 @@ namespace RiMAP
                         deleteGlobalIds.Add("{" + item.ProjectId.ToString().ToUpper() + "}");
                         log.Debug($"   ___project {item.ProjectName} ({item.ProjectId}) is no longer local and was put on the 'delete' list...");
                     }
-                }
-
-                if (addProjects.Count == 0 && updateProjects.Count == 0 && deleteGlobalIds.Count == 0)
-                {
-                    log.Info("_Create Sync Edits Object Async_ nothing to synchronize");
-                    return str;
                 }
 
                 // The publish edits give the layer entries with the adds, read from the local

@@ -218,6 +218,21 @@ namespace RiMAP.Tests
         }
 
         [Fact]
+        public async Task Sync_WithMatchingLists_GoesThrough()
+        {
+            using PortalSession s = await PortalSession.StartAsync("Alpha", "Beta");
+            Assert.True((await s.PublishAsync()).Item1);
+            ObservableCollection<WelnenexProject> portal = await UtilitiesLibrary.GetRieglProjectsAsync(ConfigurationType.Portal);
+            ObservableCollection<WelnenexProject> local = await s.LocalProjectsAsync();
+
+            // the lists agree, as when only a status dashboard choice changed in the DM window
+            Tuple<bool, string> result = await PortalLibrary.SynchronizeUpdateContentAsync(s.Portal, s.Dashboard, s.Searcher, portal, local, s.Progressor);
+
+            Assert.Equal(new Tuple<bool, string>(true, "Content synchronized."), result);
+            Assert.Equal(new[] { "Alpha", "Beta" }, ProjectNames(s.Server.Services.Single()));
+        }
+
+        [Fact]
         public async Task Publish_IntoAFolderThatIsGone_EndsWithThePortalsMessage()
         {
             using PortalSession s = await PortalSession.StartAsync("Alpha");

@@ -99,16 +99,5 @@ namespace RiMAP.Tests
             }
             Assert.DoesNotContain(Braced(same.ProjectId), edits.ToString());
         }
-
-        [Fact]
-        public async Task ListsMatch_GiveNothing()
-        {
-            ObservableCollection<WelnenexProject> local = await ImportAsync("First", "Second");
-            var portal = new ObservableCollection<WelnenexProject>(local.Select(OnPortal));
-
-            string edits = await GeodataLibrary.CreateSyncEditsObjectAsync(local, portal, new Dictionary<Guid, short>(), new Dictionary<Guid, short>(), cp);
-
-            Assert.Equal(string.Empty, edits);
-        }
     }
 }
