@@ -424,6 +424,15 @@ namespace RiMAP
                     }
                 }
 
+                // The trajectory, overview, extent and location rows of the removed projects, as the
+                // feature service holds them, put in the order of the layer entries below.
+                var relatedIds = (trajList: new List<Guid>(), overList: new List<Guid>(), exteList: new List<Guid>(), locaList: new List<Guid>());
+                if (deleteGlobalIds.Count > 0)
+                {
+                    relatedIds = await PortalLibrary.GetDeleteIDs(deleteGlobalIds.Select(Guid.Parse).ToList(), cp);
+                }
+                List<Guid>[] relatedDeletes = { new List<Guid>(), relatedIds.locaList, relatedIds.trajList, relatedIds.exteList, relatedIds.overList };
+
                 // The publish edits give the layer entries with the adds, read from the local
                 // geodatabase on the QueuedTask. Updates carry the same features, so the adds
                 // built for the changed projects become the updates.
@@ -447,9 +456,8 @@ namespace RiMAP
                     }
                     layer.Add(new JProperty("updates", updates));
 
-                    // The project entry comes first. Deleting a project deletes its extent,
-                    // location, overview and trajectories through the composite relationship
-                    // classes, so only the project GlobalIDs are listed.
+                    // The project entry comes first and lists the project GlobalIDs; each related
+                    // layer lists its rows of those projects, in the same braced, upper-case form.
                     JArray deletes = new JArray();
                     if (i == 0)
                     {
@@ -457,6 +465,10 @@ namespace RiMAP
                         {
                             deletes.Add(globalId);
                         }
+                    }
+                    foreach (Guid globalId in relatedDeletes[i])
+                    {
+                        deletes.Add("{" + globalId.ToString().ToUpper() + "}");
                     }
                     layer.Add(new JProperty("deletes", deletes));
                 }

@@ -212,6 +212,8 @@ namespace RiMAP.Tests
             Assert.Equal(new Tuple<bool, string>(true, "Content synchronized."), result);
             Assert.Equal(new[] { "Alpha", "Gamma" }, ProjectNames(service));
             Assert.Contains("Gamma", service.Layer(Settings.Default.RiMAP_FeatureClass_Name_Trajectory).Rows.Select(r => (string)r["attributes"]["ProjectName"]));
+            // the removed project's related rows go with it
+            Assert.All(service.Layers, l => Assert.DoesNotContain("Beta", l.Rows.Select(r => (string)r["attributes"]["ProjectName"])));
             // Gamma lies east of the others, so the service extent and the projects map reach further
             Assert.True((double)service.Definition["initialExtent"]["xmax"] > xmax);
             Assert.Equal((double)service.Definition["initialExtent"]["xmax"], (double)Data(s.Server, "RiMAP Projects Web Map")["initialState"]["viewpoint"]["targetGeometry"]["xmax"]);

@@ -92,7 +92,7 @@ namespace RiMAP.Tests
             Assert.Equal("Remodified", (string)project["updates"].Single(f => (string)f["attributes"]["globalid"] == Braced(remodified.ProjectId))["attributes"]["projectname"]);
             foreach (JToken layer in edits.Skip(1))
             {
-                // the related features go with their project; only the project rows are deleted
+                // the related features go with their project; their deletes come from the portal, and none is signed in here
                 Assert.Equal(Sorted(onlyLocal.ProjectId), Values(layer, "adds", "projectid"));
                 Assert.Equal(Sorted(remodified.ProjectId, hidden.ProjectId), Values(layer, "updates", "projectid"));
                 Assert.Empty(layer["deletes"]);
