@@ -212,9 +212,26 @@ namespace RiMAP.Tests
             Assert.Equal(new Tuple<bool, string>(true, "Content synchronized."), result);
             Assert.Equal(new[] { "Alpha", "Gamma" }, ProjectNames(service));
             Assert.Contains("Gamma", service.Layer(Settings.Default.RiMAP_FeatureClass_Name_Trajectory).Rows.Select(r => (string)r["attributes"]["ProjectName"]));
+            // the removed project's related rows go with it
+            Assert.All(service.Layers, l => Assert.DoesNotContain("Beta", l.Rows.Select(r => (string)r["attributes"]["ProjectName"])));
             // Gamma lies east of the others, so the service extent and the projects map reach further
             Assert.True((double)service.Definition["initialExtent"]["xmax"] > xmax);
             Assert.Equal((double)service.Definition["initialExtent"]["xmax"], (double)Data(s.Server, "RiMAP Projects Web Map")["initialState"]["viewpoint"]["targetGeometry"]["xmax"]);
+        }
+
+        [Fact]
+        public async Task Sync_WithMatchingLists_GoesThrough()
+        {
+            using PortalSession s = await PortalSession.StartAsync("Alpha", "Beta");
+            Assert.True((await s.PublishAsync()).Item1);
+            ObservableCollection<WelnenexProject> portal = await UtilitiesLibrary.GetRieglProjectsAsync(ConfigurationType.Portal);
+            ObservableCollection<WelnenexProject> local = await s.LocalProjectsAsync();
+
+            // the lists agree, as when only a status dashboard choice changed in the DM window
+            Tuple<bool, string> result = await PortalLibrary.SynchronizeUpdateContentAsync(s.Portal, s.Dashboard, s.Searcher, portal, local, s.Progressor);
+
+            Assert.Equal(new Tuple<bool, string>(true, "Content synchronized."), result);
+            Assert.Equal(new[] { "Alpha", "Beta" }, ProjectNames(s.Server.Services.Single()));
         }
 
         [Fact]
