@@ -159,6 +159,15 @@ namespace RiMAP
                 WorkspaceFolder = Settings.Default.RiMAP_SelectedWorkspace_Path;
                 WorkspaceName = Settings.Default.RiMAP_SelectedWorkspace_Name;
                 DatabasePlatform = Settings.Default.RiMAP_Geodatabase_Platform;
+                // The ribbon lists the workspace folder and then its geodatabase, since selecting
+                // the folder clears the database list (ClearRibbon).
+                WorkspaceFolderComboBox?.ClearItems();
+                WorkspaceFolderComboBox?.AddItem(new ComboBoxItem(WorkspaceFolder));
+                ClearRibbon();
+                DBDict[SelectedDatabaseName] = GeodatabasePath;
+                var dbItem = new ComboBoxItem(SelectedDatabaseName);
+                DatabaseConnectComboBox?.AddItem(dbItem);
+                DatabaseConnectComboBox?.SelectItem(dbItem);
                 // The schema flags are cleared so that checks against the newly selected database
                 // start from "not found".
                 ResetSchemaStatus();

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
+using ArcGIS.Desktop.Core;
 using ArcGIS.Desktop.Framework;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -31,6 +33,8 @@ namespace RiMAP.Tests
             MainModule.WspNotFound = false;
             MainModule.FlagCreateNewGdb = false;
             MainModule.FlagWSPDbAlreadyExists = false;
+            MainModule.DBDict.Clear();
+            MainModule.GeodatabasePath = string.Empty;
             Settings.Default.Reset();
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", _oldDataHome);
             Directory.Delete(_root, true);
@@ -103,6 +107,28 @@ namespace RiMAP.Tests
             MainModule.RiMAPModuleSettings["RiMAPSavedWorkspace"] = Path.Combine(_root, "wsB");
             Assert.False(MainModule.HandelSavedSettings());
             Assert.True(MainModule.WspNotFound);
+        }
+
+        [Fact]
+        public async Task SetMainModuleVariables_ListsTheAppliedWorkspaceDatabase_SoItCanBeSelectedByName()
+        {
+            // The module applies a saved workspace once a project is open.
+            if (Project.Current == null)
+                await Project.OpenAsync(Path.Combine(Path.GetTempPath(), "RiMAP.Tests.aprx"));
+            string folder = Directory.CreateDirectory(Path.Combine(_root, "wsA")).FullName;
+            string gdb = Path.Combine(folder, "RiMAP.gdb");
+            WriteConfig(new JObject(new JProperty("Workspaces", new JArray(Workspace("A", folder, gdb)))).ToString());
+            Assert.True(MainModule.SetupConfigFilePath());
+            MainModule.RiMAPModuleSettings["RiMAPSavedWorkspace"] = folder;
+            Assert.True(MainModule.HandelSavedSettings());
+
+            // Then the module variables are set from it, as OnProjectOpened and ActivateStates go on.
+            MainModule.SetMainModuleVariables();
+            Assert.Equal(gdb, MainModule.DBDict["RiMAP.gdb"]);
+
+            MainModule.GeodatabasePath = string.Empty;
+            MainModule.SetDBPathOnSelection("RiMAP.gdb");
+            Assert.Equal(gdb, MainModule.GeodatabasePath);
         }
 
         [Fact]
