@@ -4685,7 +4685,7 @@ namespace RiMAP
         protected override bool CanUnload()
         {
             // hide the dockpanes before unloading
-            var importDockpane = FrameworkApplication.DockPaneManager.Find("RiMAP_ImportDockpane");
+            var importDockpane = FrameworkApplication.DockPaneManager.Find("RiMAP_UI_SingleImport_RiMAP_ImportDockpane");
             if (importDockpane != null)
                 importDockpane.IsVisible = false;
 
