@@ -17,13 +17,15 @@ internal class PortalComboBox : ComboBox
     private log4net.ILog log = MainModule.Log;
     public PortalComboBox()
     {
+        // Registers this instance on MainModule so the Refresh button can rebuild its list.
+        MainModule.PortalChosenComboBox = this;
         UpdateCombo();
 
         // Only a non-empty saved portal URL is reselected at startup.
         if (Properties.Settings.Default.RiMAP_Portal_Url is not null && !string.IsNullOrEmpty(
                 Properties.Settings.Default.RiMAP_Portal_Url))
         {
-            SelectItem(Properties.Settings.Default.RiMAP_Portal_Url);
+            SelectItem(ItemCollection.OfType<ComboBoxItem>().FirstOrDefault(i => i.Text == Properties.Settings.Default.RiMAP_Portal_Url));
         }
     }
 
@@ -44,7 +46,7 @@ internal class PortalComboBox : ComboBox
             {
                 if (portal.IsSignedOn())
                 {
-                    if (!ItemCollection.Contains(portal.PortalUri.ToString()))
+                    if (!ItemCollection.OfType<ComboBoxItem>().Any(i => i.Text == portal.PortalUri.ToString()))
                     {
                         Add(new ComboBoxItem(portal.PortalUri.ToString()));
                     }

@@ -10,10 +10,8 @@ namespace RiMAP.UI.RibbonTools;
 
 internal class RefreshPortalListButton : Button
 {
-    /// <summary>
-    /// Clicking does nothing; the portal list refreshes when its drop-down opens.
-    /// </summary>
     protected override void OnClick()
     {
+        MainModule.PortalChosenComboBox?.UpdateCombo();
     }
 }
