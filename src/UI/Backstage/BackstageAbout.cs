@@ -114,7 +114,8 @@ namespace RiMAP.UI.Backstage
                 {
                     _configureWorkspaceCmd = new RelayCommand(() =>
                     {
-                        
+                        // Runs the ribbon's Configure Workspace button, which opens the window.
+                        UtilitiesLibrary.GetICommand("RiMAP_UI_WorkspaceControls_ShowWorkspaceConfigProWindowBase")?.Execute(null);
                     }, () => { return true; });
                 }
                 return _configureWorkspaceCmd;
