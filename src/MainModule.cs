@@ -159,6 +159,15 @@ namespace RiMAP
                 WorkspaceFolder = Settings.Default.RiMAP_SelectedWorkspace_Path;
                 WorkspaceName = Settings.Default.RiMAP_SelectedWorkspace_Name;
                 DatabasePlatform = Settings.Default.RiMAP_Geodatabase_Platform;
+                // The ribbon lists the workspace folder and then its geodatabase, since selecting
+                // the folder clears the database list (ClearRibbon).
+                WorkspaceFolderComboBox?.ClearItems();
+                WorkspaceFolderComboBox?.AddItem(new ComboBoxItem(WorkspaceFolder));
+                ClearRibbon();
+                DBDict[SelectedDatabaseName] = GeodatabasePath;
+                var dbItem = new ComboBoxItem(SelectedDatabaseName);
+                DatabaseConnectComboBox?.AddItem(dbItem);
+                DatabaseConnectComboBox?.SelectItem(dbItem);
                 // The schema flags are cleared so that checks against the newly selected database
                 // start from "not found".
                 ResetSchemaStatus();
@@ -4676,7 +4685,7 @@ namespace RiMAP
         protected override bool CanUnload()
         {
             // hide the dockpanes before unloading
-            var importDockpane = FrameworkApplication.DockPaneManager.Find("RiMAP_ImportDockpane");
+            var importDockpane = FrameworkApplication.DockPaneManager.Find("RiMAP_UI_SingleImport_RiMAP_ImportDockpane");
             if (importDockpane != null)
                 importDockpane.IsVisible = false;
 
