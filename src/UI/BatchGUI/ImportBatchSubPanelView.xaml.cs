@@ -102,5 +102,10 @@ namespace RiMAP.UI.BatchGUI {
       ImportBatchSubPanelViewModel ctx = (ImportBatchSubPanelViewModel)DataContext;
       ctx.DisplayThisBatchReport();
     }
+
+    private void btnViewBatchLog_Click(object sender, RoutedEventArgs e) {
+      BatchLogWin batchLogWindow = new BatchLogWin();
+      batchLogWindow.Show();
+    }
   }
 }
