@@ -25,6 +25,8 @@ namespace RiMAP.UI.WorkspaceControls.WorkspaceConfigWindow
 
             // set DataContext of ProWindow to this View Model.
             configView.DataContext = WorkspaceConfigVM;
+            // The window's own view model enables Save once MainModule reports the form complete.
+            this.DataContext = new WorkspaceConfigProWindowBaseViewModel();
         }
 
         #region Implementation of Mouse Klick events
