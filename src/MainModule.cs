@@ -159,8 +159,8 @@ namespace RiMAP
                 WorkspaceFolder = Settings.Default.RiMAP_SelectedWorkspace_Path;
                 WorkspaceName = Settings.Default.RiMAP_SelectedWorkspace_Name;
                 DatabasePlatform = Settings.Default.RiMAP_Geodatabase_Platform;
-                // The ribbon lists the workspace folder and then its geodatabase, since selecting
-                // the folder clears the database list (ClearRibbon).
+                // The ribbon lists the workspace folder, and its geodatabase as the one database,
+                // selected; ClearRibbon empties the database list and DBDict first.
                 WorkspaceFolderComboBox?.ClearItems();
                 WorkspaceFolderComboBox?.AddItem(new ComboBoxItem(WorkspaceFolder));
                 ClearRibbon();
