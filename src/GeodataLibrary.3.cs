@@ -154,6 +154,7 @@ namespace RiMAP
                                 using (Row row = rc.Current)
                                 {
                                     long oid = row.GetObjectID();
+                                    if (!addOIDs.Contains(oid)) continue;
                                     Guid gid = row.GetGlobalID();
                                     string projectname = row[tbProjectDef.FindField("ProjectName")].ToString();
                                     string projecty = row[tbProjectDef.FindField("ProjectType")].ToString();
@@ -319,10 +320,10 @@ namespace RiMAP
                                         trajectories.Add(trajectoryFeatureDef);
                                     }
 
-                                    // Every project row in the table is read and converted. Only
-                                    // rows whose ObjectID came from localProjects reach the adds
-                                    // arrays, and a project's extent, trajectories, overview and
-                                    // location go in together or not at all.
+                                    // Only rows whose ObjectID came from localProjects are read,
+                                    // converted and added to the adds arrays, and a project's
+                                    // extent, trajectories, overview and location go in together
+                                    // or not at all.
                                     if (addOIDs.Contains(oid))
                                     {
                                         addsExtent.Add(featureExtent);
