@@ -84,8 +84,6 @@ namespace RiMAP
                     // Clearing the flag sends later calls to the existing-database branch, which
                     // uses the path saved just above.
                     MainModule.FlagCreateNewGdb = false;
-
-                    bSuccess = true;
                 }
                 else
                 {
@@ -427,6 +425,7 @@ namespace RiMAP
                 log.Debug("finding gdb path:: " + Settings.Default.RiMAP_Geodatabase_Path);
                 log.Debug("using gdb path:: " + MainModule.GeodatabasePath);
 
+                bool bDeleted = false;
                 await QueuedTask.Run(() =>
                 {
                     // Create a connection to the RiMAP geodatabase.
@@ -461,8 +460,11 @@ namespace RiMAP
                         try
                         {
                             editOp.Delete(table, rowSelection.GetObjectIDs());
-                            editOp.ExecuteAsync();
-                            Project.Current.SaveEditsAsync();
+                            bDeleted = editOp.Execute();
+                            if (bDeleted)
+                                Project.Current.SaveEditsAsync();
+                            else
+                                log.Error("The edit operation did not execute. " + editOp.ErrorMessage);
                         }
                         catch (Exception e)
                         {
@@ -472,7 +474,10 @@ namespace RiMAP
 
                     }
                 }, TaskCreationOptions.None);
-                log.Info("...Rows deleted.");
+                if (bDeleted)
+                    log.Info("...Rows deleted.");
+                else
+                    log.Warn("...Rows were not deleted.");
             }
             catch (Exception ex)
             {
