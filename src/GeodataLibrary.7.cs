@@ -378,7 +378,10 @@ namespace RiMAP
                         // Only rows of the table passed in are deleted, all those sharing this
                         // ProjectName.
                         deleteOp.Delete(table, selection.GetObjectIDs());
-                        deleteOp.ExecuteAsync();
+                        if (!deleteOp.Execute())
+                        {
+                            throw new Exception("Delete operation failed: " + deleteOp.ErrorMessage);
+                        }
                     }
 
                 });
