@@ -289,13 +289,12 @@ namespace RiMAP
                                 count++;
                                 bool fileExists = System.IO.File.Exists(kvp.Key);
 
-                                // A missing trajectory file ends the whole callback, not just this
-                                // record. Rows and buffers from earlier records are kept; later
-                                // records are never processed.
+                                // A missing trajectory file skips only this record, which gets no
+                                // row and no buffer; the remaining records are still processed.
                                 if(fileExists == false )
                                 {
                                     log.Error("TEMP FILE IS EMPTY!");
-                                    return;
+                                    continue;
                                 }
                                 rppScanRecord thisRecord = kvp.Value;
                                 // The swath half-width depends on the record's scanner, looked up

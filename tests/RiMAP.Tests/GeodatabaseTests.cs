@@ -106,6 +106,20 @@ namespace RiMAP.Tests
         }
 
         [Fact]
+        public async Task ImportProject_WithAMissingTrajectoryFile_StillWritesTheRecordsAfterIt()
+        {
+            using TestWorkspace ws = await TestWorkspace.CreateAsync();
+            ws.MissingTrajectory = 0;
+            Guid id = await ws.ImportProjectAsync("Alpha", (16.0, 48.0), (16.5, 48.2));
+            Geodatabase gdb = await ws.OpenAsync();
+
+            string key = "{" + id.ToString().ToUpper() + "}";
+            var trajectory = Assert.Single(await RowsAsync(gdb, S.RiMAP_FeatureClass_Name_Trajectory, $"ProjectId = '{key}'"));
+            Assert.Equal("Record1", trajectory["RecordName"]);
+            Assert.Single(await RowsAsync(gdb, S.RiMAP_FeatureClass_Name_Overview, $"ProjectId = '{key}'"));
+        }
+
+        [Fact]
         public async Task ImportPofProject_TakesTheCaptureTimeFromTheRecordDurations()
         {
             // Two records of 00:30:00 from one circular scanner (divisor 2): 00:30:00, and 36 km in it is 72 km/h.

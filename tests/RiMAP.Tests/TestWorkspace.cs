@@ -42,6 +42,9 @@ namespace RiMAP.Tests
         /// sets it before EditGeodatabaseObjectsAsync.</summary>
         internal bool PofPath { get; set; }
 
+        /// <summary>When set, the trajectory file of the record at this index is not written.</summary>
+        internal int? MissingTrajectory { get; set; }
+
         private TestWorkspace(string folder, string gdbPath)
         {
             Folder = folder;
@@ -137,8 +140,9 @@ namespace RiMAP.Tests
             {
                 var (lon, lat) = trajectoryStarts[i];
                 string tempFile = Path.Combine(Folder, $"{projectName}_{i}.txt");
-                File.WriteAllText(tempFile, "ID; LONGITUDE; LATITUDE; ALTITUDE\n"
-                    + FormattableString.Invariant($"0; {lon}; {lat}; 100\n1; {lon + 0.01}; {lat}; 110\n2; {lon + 0.02}; {lat + 0.01}; 120\n"));
+                if (i != MissingTrajectory)
+                    File.WriteAllText(tempFile, "ID; LONGITUDE; LATITUDE; ALTITUDE\n"
+                        + FormattableString.Invariant($"0; {lon}; {lat}; 100\n1; {lon + 0.01}; {lat}; 110\n2; {lon + 0.02}; {lat + 0.01}; 120\n"));
                 var record = new rppScanRecord
                 {
                     RecordName = $"Record{i}", RDBName = $"{projectName}_{i}.rdbx", ScannerReference = 0, ProjectReference = 0, PRR = 1000000,
