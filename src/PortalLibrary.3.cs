@@ -121,6 +121,10 @@ namespace RiMAP
             try
             {
                 MainModule.Log.Info("  GetDeleteIDs: getting list of items to be deleted");
+                if (projectGUIDlist.Count == 0)
+                {
+                    return (trajList: trajList, overList: overList, exteList: exteList, locaList: locaList);
+                }
 
                 var ActivePortal = MainModule.SelectedPortal;
                 var destToken = string.Empty;
@@ -159,8 +163,7 @@ namespace RiMAP
                 {
                     // Drops the trailing comma before wrapping the list. For two projects on AGOL
                     // this gives "ProjectId"IN('{a1…}','{b2…}'). If projectGUIDlist is empty,
-                    // projectFilter is "" and Substring(0, -1) throws. The catch below then
-                    // returns four empty lists.
+                    // the method has already returned four empty lists before this point.
                     projectFilter = "\"ProjectId\"" + "IN(" + projectFilter.Substring(0, projectFilter.Length - 1) + ")";
                 }
                 else
@@ -189,7 +192,7 @@ namespace RiMAP
 
                 var jsonResult = JObject.Parse(ResultResponseBody.Result);
                 // If the reply has no "layers" array, the cast yields null and the foreach throws.
-                // The method then returns empty lists.
+                // The exception is passed on to the caller.
                 foreach (var layer in (JArray)jsonResult.SelectToken("layers"))
                 {
                     var layerFeatures = (JArray)layer.SelectToken("features");
@@ -210,8 +213,8 @@ namespace RiMAP
                         foreach (var feature in layerFeatures)
                         {
                             // The cast throws if "attributes" or the GlobalID field is missing or
-                            // is not a GUID. That ends the whole scan, and the lists keep only
-                            // what was added so far.
+                            // is not a GUID. That ends the whole scan, and the exception is
+                            // passed on to the caller.
                             var guid = (Guid)((JObject)((JObject)feature).SelectToken("attributes")).SelectToken(globalIdColName);
                             // These are independent ifs rather than else-ifs. A feature whose
                             // layer id matches more than one of the four ids is added to every
@@ -238,10 +241,10 @@ namespace RiMAP
             catch (Exception ex)
             {
                 MainModule.Log.Error("There was an error while GetDeleteIDs: " + ex);
+                throw;
             }
 
-            // The lists are never null. On any failure they hold whatever was collected before the
-            // exception.
+            // The lists are never null. Any failure is rethrown to the caller.
             return (trajList: trajList, overList: overList, exteList: exteList, locaList: locaList);
         }
 

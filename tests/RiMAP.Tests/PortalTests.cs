@@ -43,7 +43,7 @@ namespace RiMAP.Tests
             "RiMAP_ProjectsDashboard_Link", "RiMAP_SearcherWebApp_Link", "RiMAP_StatusDashboard_Link"
         };
 
-        private static readonly FieldInfo HttpClientField = typeof(MainModule).GetField("_httpClient", BindingFlags.NonPublic | BindingFlags.Static);
+        internal static readonly FieldInfo HttpClientField = typeof(MainModule).GetField("_httpClient", BindingFlags.NonPublic | BindingFlags.Static);
 
         /// <summary>
         /// A signed-in portal (the stand-in) and a workspace with imported projects, with the

@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
+using ArcGIS.Desktop.Core;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using PortalStandIn;
 using Xunit;
 using Settings = RiMAP.Properties.Settings;
 
@@ -16,6 +19,8 @@ namespace RiMAP.Tests
         private static readonly string[] FeatureDefinitions = { "project", "extent", "location", "overview", "trajectory" };
 
         private readonly CancelableProgressor cp = new CancelableProgressorSource().Progressor;
+        private readonly PortalServer server = new PortalServer();
+        private readonly string savedServiceUrl = Settings.Default.RiMAP_FeatureService_Url;
         private TestWorkspace ws;
 
         public SyncEditsTests()
@@ -33,12 +38,22 @@ namespace RiMAP.Tests
                 new PortalFeatureServiceLayer { name = s.RiMAP_FeatureClass_Name_Extent, id = 3 },
                 new PortalFeatureServiceLayer { name = s.RiMAP_Table_Name_Project, id = 4 }
             });
+            // The published service, signed in, that GetDeleteIDs asks for the removed projects' related rows.
+            server.Services.Add(new HostedService { Name = "RiMAP", Layers = MainModule.FSlayers.Select(l => new HostedLayer { Id = l.id, Name = l.name }).ToList() });
+            s.RiMAP_FeatureService_Url = server.BaseUrl + "server/rest/services/RiMAP/FeatureServer";
+            MainModule.SelectedPortal = ArcGISPortalManager.Current.AddPortal(new Uri(server.PortalUrl));
+            MainModule.SelectedPortal.SignOn(server.UserName, "token-" + Guid.NewGuid().ToString("N"));
+            PortalTests.HttpClientField.SetValue(null, new HttpClient());
         }
 
         public void Dispose()
         {
             ws?.Dispose();
             MainModule.FSlayers.Clear();
+            server.Dispose();
+            Settings.Default.RiMAP_FeatureService_Url = savedServiceUrl;
+            MainModule.SelectedPortal = null;
+            PortalTests.HttpClientField.SetValue(null, null);
         }
 
         // The workspace's projects as the DM window reads them (UtilitiesLibrary.GetRieglProjectsAsync, Local).
@@ -92,7 +107,7 @@ namespace RiMAP.Tests
             Assert.Equal("Remodified", (string)project["updates"].Single(f => (string)f["attributes"]["globalid"] == Braced(remodified.ProjectId))["attributes"]["projectname"]);
             foreach (JToken layer in edits.Skip(1))
             {
-                // the related features go with their project; their deletes come from the portal, and none is signed in here
+                // the related features go with their project; their deletes come from the portal, which holds none of them
                 Assert.Equal(Sorted(onlyLocal.ProjectId), Values(layer, "adds", "projectid"));
                 Assert.Equal(Sorted(remodified.ProjectId, hidden.ProjectId), Values(layer, "updates", "projectid"));
                 Assert.Empty(layer["deletes"]);
