@@ -592,7 +592,7 @@ namespace RiMAP
                         JobStatus status = JsonConvert.DeserializeObject<JobStatus>(await statusResponse.Content.ReadAsStringAsync());
 
                         // poll until the job has failed or completed
-                        while (status.Status != "failed" && status.Status != "completed")
+                        while (status?.Status != null && status.Status != "failed" && status.Status != "completed")
                         {
                             MainModule.Log.Debug($"Status: " + status.Status);
                             // Waits one second between status requests.
@@ -602,7 +602,7 @@ namespace RiMAP
                         }
 
                         // get error if publish operation failed
-                        switch (status.Status)
+                        switch (status?.Status)
                         {
                             case "completed":
                                 MainModule.Log.Debug($"Publish operation completed.");
@@ -615,10 +615,15 @@ namespace RiMAP
                                 response = null;
                                 break;
                             default:
-                                MainModule.Log.Error($"Publish operation status: " + status.Status);
+                                MainModule.Log.Error($"Publish operation status: " + status?.Status);
                                 response = null;
                                 break;
                         }
+                    }
+                    else
+                    {
+                        MainModule.Log.Error($"Publish status request failed: " + statusResponse.StatusCode);
+                        response = null;
                     }
                 }
                 // The form content is released once both requests have finished.
@@ -626,9 +631,9 @@ namespace RiMAP
             }
             catch (Exception ex)
             {
-                // Exceptions are not rethrown. The method returns whatever response held when the
-                // error occurred.
+                // Exceptions are not rethrown. The method returns null when an error occurs.
                 MainModule.Log.Error("ERROR in PublishItem: " + ex.Message);
+                response = null;
             }
             return response;
         }
