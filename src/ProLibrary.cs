@@ -788,6 +788,7 @@ namespace RiMAP
                         // After the reset, the next single import counts overview features again
                         // instead of reusing the batch total.
                         MainModule.TotalBatchProjects = 0;        // reset this important variable as we are all done
+                        bSuccess = true;
                     }
                     else
                     {
@@ -866,6 +867,7 @@ namespace RiMAP
                         MapView.Active.ZoomTo(actualEnv);
                         MapView.Active.ZoomOutFixed();
                     });
+                    bSuccess = true;
 
                     log.Info("_Select and Zoom Done_");
                 }
@@ -1247,9 +1249,9 @@ namespace RiMAP
                 log.Debug("Destination gdb: " + sDestGdb);
 
                 // 2) Check to see if the backup gdb alredy exists - if it does then delete it
-                if (File.Exists(sDestGdb))
+                if (File.Exists(sDestGdb + ".geodatabase"))
                 {
-                    File.Delete(sDestGdb);
+                    File.Delete(sDestGdb + ".geodatabase");
                 }
 
                 // 3) ESRI specific calls to export gdb to .geodatabase
