@@ -175,18 +175,18 @@ namespace RiMAP
                 prs.Start();
 
                 //Capture the outputs presented by the file
+                var stdErrTask = prs.StandardError.ReadToEndAsync();
                 string stdOut = prs.StandardOutput.ReadToEnd();
                 log.Debug("risd output: " + stdOut);
                 outfile = stdOut;
-                stdErr = prs.StandardError.ReadToEnd();
+                stdErr = stdErrTask.Result;
 
-                // Any stderr text, warnings included, replaces the result, so callers get the
-                // stderr text instead of the script output.
+                // Any stderr text, warnings included, is logged; callers still get the script
+                // output.
                 if (!string.IsNullOrEmpty(stdErr))
                 {
                     stdOut += string.Format("{0} Error: {1}", stdOut, stdErr);
                     log.Error("Error: " + stdOut + stdErr);
-                    outfile = stdErr;
                 }
 
                 log.Info("_Read Risd Done_");
@@ -648,6 +648,7 @@ namespace RiMAP
                 prs.Start();
 
                 //Capture the outputs presented by the file
+                var stdErrTask = prs.StandardError.ReadToEndAsync();
                 string stdOut = prs.StandardOutput.ReadToEnd();
 
                 log.Debug("pofx output: " + stdOut);
@@ -657,7 +658,7 @@ namespace RiMAP
                 // the method returns false without adding anything.
                 MainModule.TotalScannerOnDistance += double.Parse(stdOut, CultureInfo.InvariantCulture);
                 log.Info("POFX distance: " + stdOut);
-                string stdErr = prs.StandardError.ReadToEnd();
+                string stdErr = stdErrTask.Result;
 
                 if (!string.IsNullOrEmpty(stdErr))
                 {
@@ -728,13 +729,14 @@ namespace RiMAP
                 prs.Start();
 
                 //Capture the outputs presented by the file
+                var stdErrTask = prs.StandardError.ReadToEndAsync();
                 string stdOut = prs.StandardOutput.ReadToEnd();
-                string stdErr = prs.StandardError.ReadToEnd();
+                string stdErr = stdErrTask.Result;
 
                 if (!string.IsNullOrEmpty(stdErr))
                 {
-                    stdOut += string.Format("{0} Error: {1}", stdOut, stdErr);
-                    log.Error("Error: " + stdOut + stdErr);
+                    string stdOutWithErr = string.Format("{0} Error: {1}", stdOut, stdErr);
+                    log.Error("Error: " + stdOutWithErr);
                 }
 
                 log.Info("_Read RDBX POFX Done_");
@@ -791,13 +793,14 @@ namespace RiMAP
                 prs.Start();
 
                 //Capture the outputs presented by the file
+                var stdErrTask = prs.StandardError.ReadToEndAsync();
                 string stdOut = prs.StandardOutput.ReadToEnd();
                 // The output is expected to hold at least 12 ';'-separated fields: created, last
                 // modified, classified, ground, building, colour, noise removal and waveform
                 // counts, class list, a time value, project type and warnings. Fewer fields make
                 // the log call below throw, and the method returns null.
                 var dctReturnResult = stdOut.Split(';');
-                string stdErr = prs.StandardError.ReadToEnd();
+                string stdErr = stdErrTask.Result;
 
                 if (!string.IsNullOrEmpty(stdErr))
                 {
@@ -1032,7 +1035,7 @@ namespace RiMAP
                 uint pointCountFactor = CalcPointFactor(category);
                 //Read pof file to extract the altitude and then if its hd copy to an output.
 
-                using (FileStream fs = new FileStream(pofPath, FileMode.Open))
+                using (FileStream fs = new FileStream(pofPath, FileMode.Open, FileAccess.Read))
                 {
 
                     string filelength = fs.Length.ToString();
@@ -1213,12 +1216,12 @@ namespace RiMAP
                 log.Debug("Result of POF READ boolian: " + tupleAltitude.Item1 + " message: " + tupleAltitude.Item6);
 
                 // update the altitude for current scan
-                var altStartdub = double.Parse(tupleAltitude.Item2, CultureInfo.InvariantCulture);
-                var altStopdub = double.Parse(tupleAltitude.Item3, CultureInfo.InvariantCulture);
-                var altAveragedub = double.Parse(tupleAltitude.Item4, CultureInfo.InvariantCulture);
+                var altStartdub = double.Parse(tupleAltitude.Item2, CultureInfo.CurrentCulture);
+                var altStopdub = double.Parse(tupleAltitude.Item3, CultureInfo.CurrentCulture);
+                var altAveragedub = double.Parse(tupleAltitude.Item4, CultureInfo.CurrentCulture);
                 // Item5 is the eighth double of the last sampled POF record. After a failed read,
                 // Item2 to Item5 are all "0", so zeros are stored and the total does not change.
-                var rpofxDistance = double.Parse(tupleAltitude.Item5, CultureInfo.InvariantCulture);
+                var rpofxDistance = double.Parse(tupleAltitude.Item5, CultureInfo.CurrentCulture);
                 log.Debug("Trajectory Distance/length: " + rpofxDistance);
                 MainModule.TotalCaptureDistance += rpofxDistance;
                 log.Debug("Accumulative total Capture DISTANCE: " + MainModule.TotalCaptureDistance);
@@ -1298,7 +1301,7 @@ namespace RiMAP
                 p_cp.Value += 1;
                 uint pointCountFactor = CalcPointFactor(category);
 
-                using (FileStream fs = new FileStream(pofFilePath, FileMode.Open))
+                using (FileStream fs = new FileStream(pofFilePath, FileMode.Open, FileAccess.Read))
                 {
                     string filelength = fs.Length.ToString();
 

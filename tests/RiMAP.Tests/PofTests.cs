@@ -1,6 +1,9 @@
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using System;
+using System.Collections.ObjectModel;
+using System.Globalization;
 using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace RiMAP.Tests
@@ -25,9 +28,9 @@ namespace RiMAP.Tests
         /// <summary>
         /// Version 1.2 at byte 27, the data offset at 31, a reserved UInt64 at 41, then 64-byte records
         /// of eight doubles from the offset on. Record k holds longitude k, latitude 48, ellipsoidal
-        /// height 7, altitude 100 + 2k and last 1000 + k; a part record at the end stays zero.
+        /// height 7, altitude 100 + 2k + fraction and last 1000 + k; a part record at the end stays zero.
         /// </summary>
-        private string WritePof(int length, uint offset)
+        private string WritePof(int length, uint offset, double fraction = 0)
         {
             string path = Path.Combine(_folder, "traj.pof");
             using (var writer = new BinaryWriter(File.Create(path)))
@@ -42,7 +45,7 @@ namespace RiMAP.Tests
                 for (int k = 0; offset + 64 * k + 64 <= length; k++)
                 {
                     writer.BaseStream.Position = offset + 64 * k;
-                    foreach (double value in new double[] { k, 48, 7, 100 + 2 * k, 0, 0, 0, 1000 + k })
+                    foreach (double value in new double[] { k, 48, 7, 100 + 2 * k + fraction, 0, 0, 0, 1000 + k })
                     {
                         writer.Write(value);
                     }
@@ -62,6 +65,30 @@ namespace RiMAP.Tests
 
             Assert.Equal(Tuple.Create(true, "100", "250", "175", "1075"), Tuple.Create(result.Item1, result.Item2, result.Item3, result.Item4, result.Item5));
             Assert.Equal(new[] { "ID; LONGITUDE; LATITUDE; ALTITUDE", "0; 0; 48; 100", "1; 25; 48; 150", "2; 50; 48; 200", "3; 75; 48; 250" }, File.ReadAllLines(tempFile));
+        }
+
+        [Fact]
+        public async Task ReadPofRdbAsyncReadsTheAltitudesBackInTheUsersDecimalCommaCulture()
+        {
+            CultureInfo saved = CultureInfo.CurrentCulture, savedDefault = CultureInfo.DefaultThreadCurrentCulture;
+            double savedDistance = MainModule.TotalCaptureDistance;
+            // The POF reader runs on the worker thread, which takes the default culture.
+            CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var record = new rppScanRecord { RDBName = "scan1", RDBPofxIndiPath = WritePof(6000, 1000, 0.25) };
+                var scanners = new ObservableCollection<rppSensorDescription> { new rppSensorDescription { ScannerCategory = "ALS" } };
+
+                await RppLibrary.ReadPofRdbAsync(record, new ObservableCollection<rppScanRecord> { record }, scanners, new CancelableProgressorSource().Progressor);
+
+                Assert.Equal(Tuple.Create(100.25, 250.25, 175.25), Tuple.Create(record.AltStart, record.AltStop, record.AltAve));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = saved;
+                CultureInfo.DefaultThreadCurrentCulture = savedDefault;
+                MainModule.TotalCaptureDistance = savedDistance;
+            }
         }
 
         [Fact]
