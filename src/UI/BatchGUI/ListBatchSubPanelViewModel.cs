@@ -291,11 +291,21 @@ namespace RiMAP.UI.BatchGUI
             BatchCreateProjectList = new ObservableCollection<BatchProjectItem>();
             // The recursive search runs on the QueuedTask worker, so a large folder tree does not
             // block the UI thread. It reads CreateTabFilePathName, which is set just before.
-            await QueuedTask.Run(() =>
+            try
             {
-                FolderLoadAnimation = Visibility.Visible;
-                dirFileList = Directory.GetFiles(CreateTabFilePathName, "*.rpp", System.IO.SearchOption.AllDirectories);
-            });
+                await QueuedTask.Run(() =>
+                {
+                    FolderLoadAnimation = Visibility.Visible;
+                    dirFileList = Directory.GetFiles(CreateTabFilePathName, "*.rpp", System.IO.SearchOption.AllDirectories);
+                });
+            }
+            catch (Exception ex)
+            {
+                FolderLoadAnimation = Visibility.Collapsed;
+                log.Error($"Folder search failed: {ex.Message}");
+                MessageBox.Show("The selected folder could not be read: " + ex.Message);
+                return;
+            }
 
             FolderLoadAnimation = Visibility.Collapsed;
 
@@ -330,11 +340,11 @@ namespace RiMAP.UI.BatchGUI
                 //filter out received folders
                 if (!thisFolder.Contains("08_RECEIVED"))
                 {
-                    // This is a plain substring test against folders already listed, so Root\P10
-                    // also counts as lying under Root\P1. The result depends on the order
+                    // This tests whether the folder is, or lies under, a folder already listed, so
+                    // Root\P10 does not count as lying under Root\P1. The result depends on the order
                     // Directory.GetFiles returns files, because a parent folder only excludes
                     // subfolders visited after it.
-                    if (!ProjectListInFolder.Any(x => thisFolder.Contains(x.ProjectFilePath)))
+                    if (!ProjectListInFolder.Any(x => thisFolder == x.ProjectFilePath || thisFolder.StartsWith(x.ProjectFilePath.TrimEnd('\\') + "\\", StringComparison.Ordinal)))
                     {
                         addtolist = true;
                     }
