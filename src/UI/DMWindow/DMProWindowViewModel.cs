@@ -2746,6 +2746,7 @@ namespace RiMAP.UI.DMWindow
                         return;
                     }
 
+                    bool folderCreated = false;
                     await QueuedTask.Run(async () =>
                     {
                         PortalToken = MainModule.SelectedPortal.GetToken();
@@ -2756,6 +2757,7 @@ namespace RiMAP.UI.DMWindow
                         if (createFolder.Result.success)
                         {
                             RiMAPFolderID = createFolder.Result.folder.id.ToString();
+                            folderCreated = true;
                             log.Debug("RiMAP Folder ID: " + RiMAPFolderID);
 
                             // The folder list is reloaded so the new folder can be selected by its
@@ -2777,6 +2779,10 @@ namespace RiMAP.UI.DMWindow
                             return;
                         }
                     }, cp);
+                    if (!folderCreated)
+                    {
+                        return;
+                    }
                 }
                 else //check the items in the folder
                 {
