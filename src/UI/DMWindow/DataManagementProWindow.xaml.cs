@@ -43,14 +43,16 @@ public partial class DataManagementProWindow : ProWindow
     private void DMclosing(object sender, CancelEventArgs e)
     {
         var vm = (DMProWindowViewModel)DataContext;
-        // The token is cancelled before the prompt, so the running work is stopped even if the
-        // user answers No and the window stays open.
-        vm.cps.CancellationTokenSource.Cancel();
-
+        // The token is cancelled only after the user confirms closing, so the running work
+        // continues if the user answers No and the window stays open.
         if (System.Windows.MessageBox.Show("DM window cancelled. Close without saving?",
        "DM", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.No)
         {
             e.Cancel = true;
+        }
+        else
+        {
+            vm.cps.CancellationTokenSource.Cancel();
         }
     }
 
