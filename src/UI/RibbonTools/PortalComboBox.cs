@@ -14,6 +14,7 @@ namespace RiMAP.UI.RibbonTools;
 internal class PortalComboBox : ComboBox
 {
     private bool _isInitialized;
+    private string _wantedPortal;
     private log4net.ILog log = MainModule.Log;
     public PortalComboBox()
     {
@@ -26,11 +27,14 @@ internal class PortalComboBox : ComboBox
                 Properties.Settings.Default.RiMAP_Portal_Url))
         {
             SelectItem(ItemCollection.OfType<ComboBoxItem>().FirstOrDefault(i => i.Text == Properties.Settings.Default.RiMAP_Portal_Url));
+            // The list is still filling, so the saved portal is selected once it is listed.
+            _wantedPortal = Properties.Settings.Default.RiMAP_Portal_Url;
         }
     }
 
     internal void SelectItem(object comboitem)
     {
+        _wantedPortal = comboitem as string ?? (comboitem as ComboBoxItem)?.Text;
         SelectedItem = comboitem;
     }
 
@@ -54,6 +58,8 @@ internal class PortalComboBox : ComboBox
             }
             var count = ItemCollection.Count;
         });
+        var wanted = ItemCollection.OfType<ComboBoxItem>().FirstOrDefault(i => i.Text == _wantedPortal);
+        SelectedItem = wanted ?? ItemCollection.FirstOrDefault();
         stt.Stop();
         var _sts = stt.Elapsed;
         log.Debug("On Ribbon POPULATEPORTALLIST took: " + _sts.TotalMilliseconds.ToString());
@@ -64,6 +70,7 @@ internal class PortalComboBox : ComboBox
         var stt = new Stopwatch();
         stt.Start();
 
+        _wantedPortal = (SelectedItem as ComboBoxItem)?.Text ?? SelectedItem as string;
         Clear();
 
         PopulatePortalList();
