@@ -993,7 +993,7 @@ namespace RiMAP
         /// Every addition to the ListOf collections takes this lock, because the populate passes
         /// run inside QueuedTask rather than on the UI thread.
         /// </summary>
-        private static readonly object _lockItemCollection = new object();
+        internal static readonly object _lockItemCollection = new object();
 
         /// <summary>
         /// Names of records dropped by a failed file check. Each failing record is added once per

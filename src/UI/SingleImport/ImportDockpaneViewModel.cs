@@ -678,10 +678,10 @@ namespace RiMAP.UI.SingleImport
         }
 
         /// <summary>
-        /// The lock WPF takes when reading ListOfScanRecords. Code that changes that collection
-        /// must hold it too.
+        /// The lock WPF takes when reading ListOfScanRecords: the module's own lock, which its
+        /// populate passes hold when they change that collection.
         /// </summary>
-        private readonly object _lockItemCollection = new object();
+        private readonly object _lockItemCollection = MainModule._lockItemCollection;
         private string _heading = "";
     }
 }
