@@ -117,7 +117,10 @@ namespace RiMAP.UI.WorkspaceControls.WorkspaceConfigWindow
                 foreach (ArcGISPortal ap in ArcGISPortalManager.Current.GetPortals())
                 {
                     log.Debug("portal check..." + ap.PortalUri.ToString());
-                    _portals.Add(ap.PortalUri.ToString());
+                    lock (_lockCollection)
+                    {
+                        _portals.Add(ap.PortalUri.ToString());
+                    }
                 }
             });
 
@@ -135,7 +138,10 @@ namespace RiMAP.UI.WorkspaceControls.WorkspaceConfigWindow
 
             // Clearing runs synchronously but refilling is queued, so the combo can be briefly
             // empty or still filling when this returns.
-            _portals.Clear();
+            lock (_lockCollection)
+            {
+                _portals.Clear();
+            }
 
             PopulatePortalList();
 
@@ -713,6 +719,7 @@ namespace RiMAP.UI.WorkspaceControls.WorkspaceConfigWindow
         {
             log.Info(".Build Workspace Config.");
             bool produceWorkspace = true;
+            bool createdWorkspaceFolder = false;
             string errorMessage = string.Empty;
 
             if (WorkspacePath != string.Empty && SelectedPortal != string.Empty && WorkspaceName != string.Empty)
@@ -754,6 +761,7 @@ namespace RiMAP.UI.WorkspaceControls.WorkspaceConfigWindow
                 //Database
                 if (RadioDBConnectChecked)
                 {
+                    createdWorkspaceFolder = !Directory.Exists(WorkspaceConfig.WorkspaceFolder);
                     try
                     {
                         // For the database option the folder must exist before the .sde file is
@@ -795,6 +803,7 @@ namespace RiMAP.UI.WorkspaceControls.WorkspaceConfigWindow
                         if (WorkspaceConfig.DbPlatform != "SQLServer" & WorkspaceConfig.DbPlatform != "PostgreSQL")
                         {
                             log.Error("Wrong database type: " + WorkspaceConfig.DbPlatform);
+                            RemoveCreatedWorkspaceFolder(createdWorkspaceFolder);
                             return Tuple.Create(false, "Unsupported Database Platform is selected.");
                         }
                     }
@@ -818,6 +827,7 @@ namespace RiMAP.UI.WorkspaceControls.WorkspaceConfigWindow
                 }
                 else
                 {
+                    RemoveCreatedWorkspaceFolder(createdWorkspaceFolder);
                     return Tuple.Create(false, "No new workspace was configured.");
                 }
 
@@ -973,6 +983,22 @@ namespace RiMAP.UI.WorkspaceControls.WorkspaceConfigWindow
 
             log.Debug($"build passed: {buildSuccessful}, message: {errorMessage}");
             return Tuple.Create(buildSuccessful, errorMessage);
+        }
+
+        private void RemoveCreatedWorkspaceFolder(bool created)
+        {
+            if (!created)
+            {
+                return;
+            }
+            try
+            {
+                Directory.Delete(WorkspaceConfig.WorkspaceFolder, true);
+            }
+            catch (Exception ex)
+            {
+                log.Error("Unable to remove workspace folder: " + ex);
+            }
         }
 
         private JObject newWorkspaceJObject()
