@@ -402,6 +402,11 @@ namespace RiMAP.UI.WorkspaceControls.WorkspaceManagement
                     log.Debug("The workspace config file has no valid contents.");
                     return;
                 }
+                if (wspArray == null)
+                {
+                    log.Debug("The workspace config file has no valid contents.");
+                    return;
+                }
 
                 using (StreamReader configFile = File.OpenText(ConfigFilePath))
                 {
@@ -683,6 +688,7 @@ namespace RiMAP.UI.WorkspaceControls.WorkspaceManagement
                             // indented JSON.
                             configFile.Write(jsonConfig);
                         }
+                        result = true;
                     }
                     // Also runs when newPath is empty. The selection is then cleared, and the
                     // setter skips the refresh.
