@@ -405,7 +405,7 @@ namespace RiMAP
                 MainModule.Log.Debug("IMU TYPES:: " + item.IMUType + " name: " + item.IMUName);
                 // Null or empty IMU types are skipped, so the result can be empty. The empty case
                 // is returned before any trimming.
-                if (!imuTypes.Contains(item.IMUType) && !string.IsNullOrEmpty(item.IMUType))
+                if (!string.IsNullOrEmpty(item.IMUType) && !imuTypes.Contains(item.IMUType))
                 {
                     imuTypes = imuTypes + item.IMUType + ", ";
                 }
@@ -1216,6 +1216,8 @@ namespace RiMAP
                 var id = 1;
                 if (configurationType == ConfigurationType.Local)
                 {
+                    await QueuedTask.Run(() =>
+                    {
                     log.Debug("@test LOCAL config ");
 
                     var theName = MainModule.LocalTrajectoryFC.GetName();
@@ -1288,6 +1290,7 @@ namespace RiMAP
                             }
                         }
                     }
+                    });
                 }
                 else
                 {
