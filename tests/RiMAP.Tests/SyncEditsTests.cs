@@ -4,7 +4,9 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
+using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Core;
+using ArcGIS.Desktop.Editing;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using PortalStandIn;
@@ -13,7 +15,8 @@ using Settings = RiMAP.Properties.Settings;
 
 namespace RiMAP.Tests
 {
-    /// <summary>GeodataLibrary.CreateSyncEditsObjectAsync: the edits a sync sends, from local and portal project lists.</summary>
+    /// <summary>GeodataLibrary.CreateSyncEditsObjectAsync: the edits a sync sends, from local and portal project lists,
+    /// and CreatePublishEditsObjectAsync, whose adds it builds on.</summary>
     public class SyncEditsTests : IDisposable
     {
         private static readonly string[] FeatureDefinitions = { "project", "extent", "location", "overview", "trajectory" };
@@ -113,6 +116,27 @@ namespace RiMAP.Tests
                 Assert.Empty(layer["deletes"]);
             }
             Assert.DoesNotContain(Braced(same.ProjectId), edits.ToString());
+        }
+
+        [Fact]
+        public async Task PublishEdits_SkipTheProjectsNotPublished_EvenOneWithoutAnExtent()
+        {
+            ObservableCollection<WelnenexProject> local = await ImportAsync("Alpha", "Broken");
+            WelnenexProject alpha = local.Single(p => p.ProjectName == "Alpha"), broken = local.Single(p => p.ProjectName == "Broken");
+            // "Broken" keeps its project row but has lost its extent.
+            await QueuedTask.Run(() =>
+            {
+                using Table extent = MainModule.LocalGeodatabase.OpenDataset<Table>(Settings.Default.RiMAP_FeatureClass_Name_Extent);
+                var op = new EditOperation();
+                op.Delete(extent, extent.Select(new QueryFilter { WhereClause = $"ProjectId = '{Braced(broken.ProjectId)}'" }, SelectionType.ObjectID, SelectionOption.Normal).GetObjectIDs());
+                Assert.True(op.Execute());
+            });
+
+            JArray edits = JArray.Parse(await GeodataLibrary.CreatePublishEditsObjectAsync(new ObservableCollection<WelnenexProject> { alpha }, new Dictionary<Guid, short>(), new Dictionary<Guid, short>(), cp));
+
+            Assert.Equal(Sorted(alpha.ProjectId), Values(edits[0], "adds", "globalid"));
+            foreach (JToken layer in edits.Skip(1))
+                Assert.Equal(Sorted(alpha.ProjectId), Values(layer, "adds", "projectid"));
         }
     }
 }
