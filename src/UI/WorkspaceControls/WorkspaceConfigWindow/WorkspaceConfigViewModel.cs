@@ -798,8 +798,8 @@ namespace RiMAP.UI.WorkspaceControls.WorkspaceConfigWindow
                         WorkspaceConfig.DbPlatform = MainModule.GetDBPlatform(destPath);
                         log.Info("Database Platform type: " + WorkspaceConfig.DbPlatform);
 
-                        // The platform is read from the copied file. If it is rejected, the folder
-                        // and copied file have already been created on disk.
+                        // The platform is read from the copied file. If it is rejected, a folder
+                        // created above is removed again, together with the copied file.
                         if (WorkspaceConfig.DbPlatform != "SQLServer" & WorkspaceConfig.DbPlatform != "PostgreSQL")
                         {
                             log.Error("Wrong database type: " + WorkspaceConfig.DbPlatform);
