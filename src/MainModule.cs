@@ -256,10 +256,10 @@ namespace RiMAP
         public static string getLocalConfigPath()
         {
             string localAppDataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
-            string rimapSettings = Path.Combine(localAppDataPath + $"\\WELNENEX\\RiMAP\\Log\\", "workspaceConfigJson.json");
-            log.Debug("Config file path: " + rimapSettings);
+            string configFilePath = Path.Combine(localAppDataPath + $"\\WELNENEX\\RiMAP\\Log\\", "workspaceConfigJson.json");
+            log.Debug("Config file path: " + configFilePath);
 
-            return rimapSettings;
+            return configFilePath;
         }
 
 
@@ -1031,8 +1031,8 @@ namespace RiMAP
         /// <summary>
         /// These counts keep growing across projects until ClearLists resets them.
         /// </summary>
-        private static int _istrajpofx = 0;
-        private static int _istrajpof = 0;
+        private static int _fullPofxTrajCount = 0;
+        private static int _fullPofTrajCount = 0;
         internal static string _populateProblem = "";
 
         private static bool _overwriteFlag = false;
@@ -1234,7 +1234,7 @@ namespace RiMAP
         }
 
         // used to check the project date against the date of the associated las dataset if the las dataset exists. 
-        // This is used specifically in error 029. 
+        // Used by the DM window's up-to-date check.
         public static DateTime GetProjectLastModifiedDate(string rppItemPath)
         {
             // Keeps the first 19 characters of the modified stamp and parses them with the current
@@ -1638,7 +1638,7 @@ namespace RiMAP
                 XmlDocument sr2 = new XmlDocument();
                 sr2.Load(rppItemPath);
                 var data_node = sr2.DocumentElement;
-                string trajtypescreen = string.Empty;
+                string fullTrajectoryType = string.Empty;
                 // Reset at the start so that a project without a full pofx does not keep the flag
                 // from the previous project.
                 PofxFullAvailable = false;
@@ -1653,8 +1653,8 @@ namespace RiMAP
                         if (trajectory.SelectSingleNode("descendant::file[@ext='.pofx']") != null)
                         {
                             log.Debug("*********Full trajectory POFX  found!");
-                            _istrajpofx += 1;
-                            trajtypescreen = "pofx";
+                            _fullPofxTrajCount += 1;
+                            fullTrajectoryType = "pofx";
                             PofxFullAvailable = true;
 
                             var trajpofxName = trajectory.SelectSingleNode("descendant::file[@ext='.pofx']").Attributes["name"].Value;
@@ -1670,11 +1670,11 @@ namespace RiMAP
 
                             // A pof sets the type only while nothing has been found yet. A later
                             // pofx overwrites it, so a mix of pof and pofx ends up as "pofx".
-                            if (string.IsNullOrEmpty(trajtypescreen))
+                            if (string.IsNullOrEmpty(fullTrajectoryType))
                             {
-                                trajtypescreen = "pof";
+                                fullTrajectoryType = "pof";
                             }
-                            _istrajpof += 1;
+                            _fullPofTrajCount += 1;
                         }
                         trajNum++;
                     }
@@ -1682,18 +1682,18 @@ namespace RiMAP
 
                 // With neither kind found, the error is counted here and neither branch below
                 // runs, so no trajectory is listed.
-                if (string.IsNullOrEmpty(trajtypescreen))
+                if (string.IsNullOrEmpty(fullTrajectoryType))
                 {
-                    log.Debug("ok so..._istrajpof = " + _istrajpof + " and _istrajpofx = " + _istrajpofx);
+                    log.Debug("ok so..._istrajpof = " + _fullPofTrajCount + " and _istrajpofx = " + _fullPofxTrajCount);
                     _populateProblem += "\n    • Could not find the full project trajectory file."; //v1.4.12 trying to be less redundant
                     log.Error("NO POFX or POF file for the full trajectory was found!");
                     _errorflag++;
                 }
 
                 log.Info($"totalTrajs in project: {trajNum}");
-                log.Info("Total POFX trajectories in project: " + _istrajpofx);
-                log.Info("Total POF trajectories in project: " + _istrajpof);
-                log.Info($"sum of above: {_istrajpof + _istrajpofx}");
+                log.Info("Total POFX trajectories in project: " + _fullPofxTrajCount);
+                log.Info("Total POF trajectories in project: " + _fullPofTrajCount);
+                log.Info($"sum of above: {_fullPofTrajCount + _fullPofxTrajCount}");
                 log.Info($"Numbers DICTIONARY count: {TrajNumbersReferencedDict.Count()}");
 
                 foreach (KeyValuePair<int, string> entry in TrajNumbersReferencedDict)
@@ -1702,7 +1702,7 @@ namespace RiMAP
                     log.Info($"        {entry.Key} : {entry.Value}");
                 }
                 // now add info to trajlist CLASS with the appropriate information
-                if (trajtypescreen == "pofx")
+                if (fullTrajectoryType == "pofx")
                 {
                     log.Info("At least one POFX full trajectory was found! We will therefore work solely with the POFX/POFX's...");
                     //NEW(v.1.4.9)
@@ -1714,7 +1714,7 @@ namespace RiMAP
                         // TrajNumbersReferencedDict for the same trajectory.
                         int j = 0;
 
-                        if (_istrajpofx == 0.0)
+                        if (_fullPofxTrajCount == 0.0)
                         {
                             log.Error("Trajectory Populate issue: No pofx files were found.");
                             _populateProblem += "\n    • No trajectory POFX file found for the project.";
@@ -1857,7 +1857,7 @@ namespace RiMAP
 
                 }
                 // Now we are faced with either G2 1.5 traj data: pof or 1.4.* with no pofx...so we are looking for the pof
-                if (trajtypescreen == "pof")
+                if (fullTrajectoryType == "pof")
                 {
                     // This branch is reached only when no full pofx exists. A pof whose file is
                     // not found goes into NotAvailableTrajName and is still listed with an empty
@@ -1866,7 +1866,7 @@ namespace RiMAP
                     try
                     {
                         int z = 0;
-                        if (_istrajpof == 0.0)
+                        if (_fullPofTrajCount == 0.0)
                         {
                             log.Error("at least pof...Trajectory Populate issue: No pof files were found.");
                             _populateProblem += "\n    •  No raw trajectory POF file found for the project.";
@@ -1876,7 +1876,7 @@ namespace RiMAP
                         {
                             foreach (XmlNode posData in data_node.SelectSingleNode("descendant::object[@kind='POSDATA']")) //this is a container (folder)
                             {
-                                foreach (XmlNode traj in (XmlNode)posData) //each trajectory within this root folder
+                                foreach (XmlNode traj in posData) //each trajectory within this root folder
                                 {
                                     if (traj.SelectSingleNode("descendant::file[@ext='.pof']") != null)
                                     {
@@ -2070,7 +2070,7 @@ namespace RiMAP
 
                                 int lasdataTrajReference = -1, lasdataProjectReference = -1, lasdataScanReference = -1;
 
-                                int lasdataRefelasdata = -1;
+                                int lasdataRxpReference = -1;
 
                                 //for cut rxp's
                                 string lasdataRXPOrigRef = null;
@@ -2097,9 +2097,9 @@ namespace RiMAP
                                         // A non-digit or a shorter string throws an exception that
                                         // this catch does not handle, which fails the whole scan
                                         // pass.
-                                        lasdataRefelasdata = int.Parse(lasdataRXPOrigRef.Substring(lasdataRXPOrigRef.Length - 12, 1), CultureInfo.InvariantCulture);
-                                        refRxpOriginalintli.Add(lasdataRefelasdata); //for cut rxp's to reference the original record
-                                        log.Debug("     linked rxp record at index: " + lasdataRefelasdata);
+                                        lasdataRxpReference = int.Parse(lasdataRXPOrigRef.Substring(lasdataRXPOrigRef.Length - 12, 1), CultureInfo.InvariantCulture);
+                                        refRxpOriginalintli.Add(lasdataRxpReference); //for cut rxp's to reference the original record
+                                        log.Debug("     linked rxp record at index: " + lasdataRxpReference);
                                     }
                                 }
                                 catch (NullReferenceException)
@@ -2206,9 +2206,9 @@ namespace RiMAP
                                     log.Debug($"Checking for SBX waveform files");
                                     // An sbx is checked separately from the sdcx, and each one
                                     // found adds one waveform.
-                                    string sdcxName = node1.SelectSingleNode("descendant::file[@ext='.sbx']").Attributes["name"].Value;
-                                    var sdcxPath = node1.SelectSingleNode("descendant::file[@ext='.sbx']").Attributes["path"].Value;
-                                    log.Info($"    FOR RDB: {rdsName}...an SDCX was FOUND name: {sdcxName}.sbx");
+                                    string sbxName = node1.SelectSingleNode("descendant::file[@ext='.sbx']").Attributes["name"].Value;
+                                    var sbxPath = node1.SelectSingleNode("descendant::file[@ext='.sbx']").Attributes["path"].Value;
+                                    log.Info($"    FOR RDB: {rdsName}...an SDCX was FOUND name: {sbxName}.sbx");
                                     WaveformAnalyzed = true;
                                     WaveformCount += 1;
                                 }
@@ -2399,7 +2399,7 @@ namespace RiMAP
                                 }
 
                                 // RDB file path for quick access to raw images or anything else...
-                                string ridfferent_folder = "(07_RDB)";
+                                string rdbFolderPattern = "(07_RDB)";
                                 // Regex.Split with a capture group keeps the matched "07_RDB" as
                                 // its own element, and the last element is the text after the last
                                 // match. For example, "X\proc\07_RDB\r1\" splits into "X\proc\",
@@ -2407,7 +2407,7 @@ namespace RiMAP
                                 // folder, the fixed processing subfolder, "\r1\", the rdbx name
                                 // and its extension. If nothing matches, the whole path is the
                                 // last element and is appended unchanged.
-                                string[] path3 = Regex.Split(rdsCurrpath.Trim(), ridfferent_folder);
+                                string[] path3 = Regex.Split(rdsCurrpath.Trim(), rdbFolderPattern);
 
                                 lock (_lockItemCollection)
                                 {
@@ -2425,7 +2425,7 @@ namespace RiMAP
                                             ScanDataName = lasdataName,
                                             OriginalTrajRef = lasdataOriginalTrajRef,
                                             TrajectoryReference = lasdataTrajReference,
-                                            RXPReference = lasdataRefelasdata,
+                                            RXPReference = lasdataRxpReference,
                                             FileSourceID = lasdataSourceID,
                                             PRR = lasdataprr,
                                             FieldOfApplication = lasdataFoA,
@@ -2471,7 +2471,7 @@ namespace RiMAP
 
                                 int lasdataTrajReference = -1, lasdataProjectReference = -1, lasdataScanReference = -1;
 
-                                int lasdataRefelasdata = -1;
+                                int lasdataRxpReference = -1;
 
                                 lasdataName = node1.Attributes["name"].Value;
 
@@ -2486,9 +2486,9 @@ namespace RiMAP
                                         string lasdataRXPOrigRef = node1.SelectSingleNode("descendant::link[@name='rxp-file-original']").Attributes["node"].Value;
                                         log.Debug("     A CUT RXP file!!!! with a link to : " + lasdataRXPOrigRef);
                                         _cutflag++;
-                                        lasdataRefelasdata = int.Parse(lasdataRXPOrigRef.Substring(lasdataRXPOrigRef.Length - 12, 1), CultureInfo.InvariantCulture);
-                                        refRxpOriginalintli.Add(lasdataRefelasdata); //for cut rxp's to reference the original record
-                                        log.Debug("     linked rxp record at index: " + lasdataRefelasdata);
+                                        lasdataRxpReference = int.Parse(lasdataRXPOrigRef.Substring(lasdataRXPOrigRef.Length - 12, 1), CultureInfo.InvariantCulture);
+                                        refRxpOriginalintli.Add(lasdataRxpReference); //for cut rxp's to reference the original record
+                                        log.Debug("     linked rxp record at index: " + lasdataRxpReference);
                                     }
                                 }
                                 catch (NullReferenceException) //rxp-originals will reference the original... only look at the modified rxps, and utilized that original file value...
@@ -2696,10 +2696,6 @@ namespace RiMAP
                                 {
                                     log.Warn("    NO SPEED NOR ALTITUDE CAPTURED FOR SCAN.");
                                 }
-
-                                // path for acessibility
-                                string folder = "(07_RDB)";
-                                string[] path5 = Regex.Split(rdsCurrpath.Trim(), folder);
 
                                 lock (_lockItemCollection)
                                 {
@@ -3108,7 +3104,7 @@ namespace RiMAP
                 XmlDocument sr2 = new XmlDocument();
                 sr2.Load(rppItemPath);
                 var data_node = sr2.DocumentElement;
-                string trajtypescreen = string.Empty;
+                string fullTrajectoryType = string.Empty;
                 // Reset at the start so that the flag does not carry over from the previous
                 // project.
                 PofxFullAvailable = false;
@@ -3121,8 +3117,8 @@ namespace RiMAP
                         if (trajectory.SelectSingleNode("descendant::file[@ext='.pofx']") != null)
                         {
                             log.Debug("*********Full trajectory POFX  found!");
-                            _istrajpofx += 1;
-                            trajtypescreen = "pofx";
+                            _fullPofxTrajCount += 1;
+                            fullTrajectoryType = "pofx";
                             PofxFullAvailable = true;
 
                             var trajpofxName = trajectory.SelectSingleNode("descendant::file[@ext='.pofx']").Attributes["name"].Value;
@@ -3137,28 +3133,28 @@ namespace RiMAP
                             TrajNumbersReferencedDict.Add(trajNum, trajpofName);
 
                             // A later pofx overwrites the "pof" type, so a mix ends up as "pofx".
-                            if (string.IsNullOrEmpty(trajtypescreen))
+                            if (string.IsNullOrEmpty(fullTrajectoryType))
                             {
-                                trajtypescreen = "pof";
+                                fullTrajectoryType = "pof";
                             }
-                            _istrajpof += 1;
+                            _fullPofTrajCount += 1;
                         }
                         trajNum++;
                     }
                 }
 
-                if (string.IsNullOrEmpty(trajtypescreen))
+                if (string.IsNullOrEmpty(fullTrajectoryType))
                 {
-                    log.Debug("ok so..._istrajpof = " + _istrajpof + " and _istrajpofx = " + _istrajpofx);
+                    log.Debug("ok so..._istrajpof = " + _fullPofTrajCount + " and _istrajpofx = " + _fullPofxTrajCount);
                     _populateProblem += "\n    • Could not find the full project trajectory file."; //v1.4.12 trying to be less redundant
                     log.Error("NO POFX or POF file for the full trajectory was found!");
                     _errorflag++;
                 }
 
                 log.Info($"totalTrajs in project: {trajNum}");
-                log.Info("Total POFX trajectories in project: " + _istrajpofx);
-                log.Info("Total POF trajectories in project: " + _istrajpof);
-                log.Info($"sum of above: {_istrajpof + _istrajpofx}");
+                log.Info("Total POFX trajectories in project: " + _fullPofxTrajCount);
+                log.Info("Total POF trajectories in project: " + _fullPofTrajCount);
+                log.Info($"sum of above: {_fullPofTrajCount + _fullPofxTrajCount}");
                 log.Info($"Numbers DICTIONARY count: {TrajNumbersReferencedDict.Count()}");
 
                 foreach (KeyValuePair<int, string> entry in TrajNumbersReferencedDict)
@@ -3167,7 +3163,7 @@ namespace RiMAP
                     log.Info($"        {entry.Key} : {entry.Value}");
                 }
                 // now add info to trajlist CLASS with the appropriate information
-                if (trajtypescreen == "pofx")
+                if (fullTrajectoryType == "pofx")
                 {
                     log.Info("At least one POFX full trajectory was found! We will therefore work solely with the POFX/POFX's...");
                     //NEW(v.1.4.9)
@@ -3178,7 +3174,7 @@ namespace RiMAP
                         // key of the same trajectory.
                         int j = 0;
 
-                        if (_istrajpofx == 0.0)
+                        if (_fullPofxTrajCount == 0.0)
                         {
                             log.Error("Trajectory Populate issue: No pofx files were found.");
                             _populateProblem += "\n    • No trajectory POFX file found for the project.";
@@ -3295,12 +3291,12 @@ namespace RiMAP
 
                 }
                 // Now we are faced with either G2 1.5 traj data: pof or 1.4.* with no pofx...so we are looking for the pof
-                if (trajtypescreen == "pof")
+                if (fullTrajectoryType == "pof")
                 {
                     try
                     {
                         int z = 0;
-                        if (_istrajpof == 0.0)
+                        if (_fullPofTrajCount == 0.0)
                         {
                             log.Error("at least pof...Trajectory Populate issue: No pof files were found.");
                             _populateProblem += "\n    •  No raw trajectory POF file found for the project.";
@@ -3310,7 +3306,7 @@ namespace RiMAP
                         {
                             foreach (XmlNode posData in data_node.SelectSingleNode("descendant::object[@kind='POSDATA']")) //this is a container (folder)
                             {
-                                foreach (XmlNode traj in (XmlNode)posData) //each trajectory within this root folder
+                                foreach (XmlNode traj in posData) //each trajectory within this root folder
                                 {
                                     if (traj.SelectSingleNode("descendant::file[@ext='.pof']") != null)
                                     {
@@ -3489,7 +3485,7 @@ namespace RiMAP
 
                                 int lasdataTrajReference = -1, lasdataProjectReference = -1, lasdataScanReference = -1;
 
-                                int lasdataRefelasdata = -1;
+                                int lasdataRxpReference = -1;
 
                                 //for cut rxp's
                                 string lasdataRXPOrigRef = null;
@@ -3510,9 +3506,9 @@ namespace RiMAP
                                         _cutflag++;
                                         // The twelfth character from the end of the reference is
                                         // read as a digit. A non-digit fails the whole pass.
-                                        lasdataRefelasdata = int.Parse(lasdataRXPOrigRef.Substring(lasdataRXPOrigRef.Length - 12, 1), CultureInfo.InvariantCulture);
-                                        refRxpOriginalintli.Add(lasdataRefelasdata); //for cut rxp's to reference the original record
-                                        log.Debug("     linked rxp record at index: " + lasdataRefelasdata);
+                                        lasdataRxpReference = int.Parse(lasdataRXPOrigRef.Substring(lasdataRXPOrigRef.Length - 12, 1), CultureInfo.InvariantCulture);
+                                        refRxpOriginalintli.Add(lasdataRxpReference); //for cut rxp's to reference the original record
+                                        log.Debug("     linked rxp record at index: " + lasdataRxpReference);
                                     }
                                 }
                                 catch (NullReferenceException)
@@ -3605,9 +3601,9 @@ namespace RiMAP
                                 try //for sbxs
                                 {
                                     log.Debug($"Checking for SBX waveform files");
-                                    string sdcxName = node1.SelectSingleNode("descendant::file[@ext='.sbx']").Attributes["name"].Value;
-                                    var sdcxPath = node1.SelectSingleNode("descendant::file[@ext='.sbx']").Attributes["path"].Value;
-                                    log.Info($"    FOR RDB: {rdsName}...an SDCX was FOUND name: {sdcxName}.sbx");
+                                    string sbxName = node1.SelectSingleNode("descendant::file[@ext='.sbx']").Attributes["name"].Value;
+                                    var sbxPath = node1.SelectSingleNode("descendant::file[@ext='.sbx']").Attributes["path"].Value;
+                                    log.Info($"    FOR RDB: {rdsName}...an SDCX was FOUND name: {sbxName}.sbx");
                                     WaveformAnalyzed = true;
                                     WaveformCount += 1;
                                 }
@@ -3770,11 +3766,11 @@ namespace RiMAP
                                 }
 
                                 // RDB file path for quick access to raw images or anything else...
-                                string ridfferent_folder = "(07_RDB)";
+                                string rdbFolderPattern = "(07_RDB)";
                                 // The text after the last "07_RDB" match is appended under the
                                 // fixed processing subfolder; without a match the whole path is
                                 // appended.
-                                string[] path3 = Regex.Split(rdsCurrpath.Trim(), ridfferent_folder);
+                                string[] path3 = Regex.Split(rdsCurrpath.Trim(), rdbFolderPattern);
 
                                 lock (_lockItemCollection)
                                 {
@@ -3792,7 +3788,7 @@ namespace RiMAP
                                             ScanDataName = lasdataName,
                                             OriginalTrajRef = lasdataOriginalTrajRef,
                                             TrajectoryReference = lasdataTrajReference,
-                                            RXPReference = lasdataRefelasdata,
+                                            RXPReference = lasdataRxpReference,
                                             FileSourceID = lasdataSourceID,
                                             PRR = lasdataprr,
                                             FieldOfApplication = lasdataFoA,
@@ -3835,7 +3831,7 @@ namespace RiMAP
 
                                 int lasdataTrajReference = -1, lasdataProjectReference = -1, lasdataScanReference = -1;
 
-                                int lasdataRefelasdata = -1;
+                                int lasdataRxpReference = -1;
 
                                 lasdataName = node1.Attributes["name"].Value;
 
@@ -3852,9 +3848,9 @@ namespace RiMAP
                                         _cutflag++;
                                         // Same single-digit read as in the pofx branch, twelve
                                         // characters from the end.
-                                        lasdataRefelasdata = int.Parse(lasdataRXPOrigRef.Substring(lasdataRXPOrigRef.Length - 12, 1), CultureInfo.InvariantCulture);
-                                        refRxpOriginalintli.Add(lasdataRefelasdata); //for cut rxp's to reference the original record
-                                        log.Debug("     linked rxp record at index: " + lasdataRefelasdata);
+                                        lasdataRxpReference = int.Parse(lasdataRXPOrigRef.Substring(lasdataRXPOrigRef.Length - 12, 1), CultureInfo.InvariantCulture);
+                                        refRxpOriginalintli.Add(lasdataRxpReference); //for cut rxp's to reference the original record
+                                        log.Debug("     linked rxp record at index: " + lasdataRxpReference);
                                     }
                                 }
                                 catch (NullReferenceException) //rxp-originals will reference the original... only look at the modified rxps, and utilized that original file value...
@@ -4061,10 +4057,6 @@ namespace RiMAP
                                     log.Warn("    NO SPEED NOR ALTITUDE CAPTURED FOR SCAN.");
                                 }
 
-                                // path for acessibility
-                                string folder = "(07_RDB)";
-                                string[] path5 = Regex.Split(rdsCurrpath.Trim(), folder);
-
                                 lock (_lockItemCollection)
                                 {
                                     // Deduplicated by rdb name, so a second lasdata on the same
@@ -4161,8 +4153,8 @@ namespace RiMAP
 
                 // These counters are only ever increased by the populate passes, so leaving them
                 // would add the next project's files to this one's totals.
-                _istrajpofx = 0;
-                _istrajpof = 0;
+                _fullPofxTrajCount = 0;
+                _fullPofTrajCount = 0;
                 _cutflag = 0;
                 RawCount = 0;
                 RDBCount = 0;
@@ -4336,7 +4328,7 @@ namespace RiMAP
                         // The units are those of the default map linear unit at the moment the
                         // project is read.
                         string unitCheck = ((DisplayUnit)DisplayUnitEnvironment.GetEnvironment.DefaultMapLinearUnit).DisplayName.ToString();
-                        log.Debug("default Pro project UNITS:: " + unitCheck.ToString());
+                        log.Debug("default Pro project UNITS:: " + unitCheck);
                         _currentUnits = unitCheck; //build in a setting to choose a different units later on
 
                         stopWatch0.Stop();
@@ -5098,10 +5090,10 @@ namespace RiMAP
 
         public static bool FlagWSPDbAlreadyExists
         {
-            get { return _flagAddNewDB; }
-            set { _flagAddNewDB = value; }
+            get { return _flagWSPDbAlreadyExists; }
+            set { _flagWSPDbAlreadyExists = value; }
         }
-        private static bool _flagAddNewDB = false;
+        private static bool _flagWSPDbAlreadyExists = false;
 
         internal static Dictionary<string, string> DBDict
         {
@@ -5337,7 +5329,6 @@ namespace RiMAP
             // case; subfolders are not searched. When the path is empty or missing,
             // FlagCreateNewGdb keeps its previous value, so the add-gdb state set in the finally
             // block follows the earlier workspace.
-            var log = Log;
 
             bool success = false;
 
@@ -5434,8 +5425,8 @@ namespace RiMAP
             try
             {
                 TotalBatchProjects = 2;
-                var cat = FrameworkApplication.DockPaneManager.Find("esri_core_contentsDockPane");
-                cat.Activate();
+                var contentsPane = FrameworkApplication.DockPaneManager.Find("esri_core_contentsDockPane");
+                contentsPane.Activate();
                 await ProLibrary.AddGeodatabaseToProject();
                 await ProLibrary.OpenMapAndFL("Open Existing DB");
                 return;
