@@ -58,7 +58,7 @@ namespace RiMAP.UI.BatchGUI {
       // other code leaves both flags unchanged.
       switch (result) {
         case 1: {
-            // has Table Errors     4.0 or 4.5
+            // has Table Errors
             ctx.DisplayThisBatchReport();
             // Projects in editListProjNoKeep are unselected before Import is enabled.
             if (ctx.editListProjNoKeep.Count > 0) {
@@ -68,7 +68,7 @@ namespace RiMAP.UI.BatchGUI {
             break;
           }
         case 2: {
-            // all good. 4.3
+            // all good.
             MainModule.ActivateImportBtn = true;
             break;
           }
@@ -82,13 +82,13 @@ namespace RiMAP.UI.BatchGUI {
             MainModule.ActivateBackBtn = true;
             break;
           }
-        case 0: { // 4.2 user chose to ignore any potential SWMM or table errors and terminate.
+        case 0: { // user chose to ignore any potential SWMM or table errors and terminate.
             ctx.DisplayThisBatchReport();
             MainModule.ActivateImportBtn = false;
             MainModule.ActivateBackBtn = true;
             break;
           }
-        case 5: { // 4.1 User chose to view Batch Report after modal User Alert about Table errors and SWMM Info errors.
+        case 5: { // User chose to view Batch Report after modal User Alert about Table errors and SWMM Info errors.
             ctx.DisplayThisBatchReport();
             MainModule.ActivateImportBtn = true;
             break;

@@ -465,16 +465,16 @@ namespace RiMAP.UI.BatchGUI
         /// </summary>
         public void SetSelectAllCheckbox()
         {
-            int anySelectedChecks = 0;
+            int numUnselected = 0;
             foreach (BatchProjectItem bpi in BatchImportProjectList)
             {
                 if (!bpi.Selected)
                 {
-                    anySelectedChecks++;
+                    numUnselected++;
                 }
             }
 
-            if (anySelectedChecks == 0)
+            if (numUnselected == 0)
             {
                 AllChecksSelected = true;
                 return;
@@ -633,7 +633,7 @@ namespace RiMAP.UI.BatchGUI
 
                 //prepare to write to file
                 string tempString;
-                bool allexist = false;
+                bool anyAlreadyListed = false;
                 bool appendedSome = false;
 
                 using (StreamWriter writer = new StreamWriter(dlg2.FileName, true))
@@ -647,7 +647,7 @@ namespace RiMAP.UI.BatchGUI
                             // line, is skipped rather than written twice.
                             if (copyToProjects.Contains(tempString))
                             {
-                                allexist = true;
+                                anyAlreadyListed = true;
                                 // already exists
                             }
                             else
@@ -663,7 +663,7 @@ namespace RiMAP.UI.BatchGUI
 
                 // A message appears only when something was skipped; if everything was appended,
                 // the method stays silent.
-                if (allexist)
+                if (anyAlreadyListed)
                 {
                     if (appendedSome)
                     {
@@ -738,7 +738,7 @@ namespace RiMAP.UI.BatchGUI
 
                 //prepare to write to file
                 string tempString;
-                bool allexist = false;
+                bool anyAlreadyListed = false;
                 bool appendedSome = false;
 
                 using (StreamWriter writer = new StreamWriter(dlg3.FileName, true))
@@ -750,7 +750,7 @@ namespace RiMAP.UI.BatchGUI
                             tempString = bpi.ProjectFilePath + "\\" + bpi.ProjectFileName;
                             if (copyToProjects.Contains(tempString))
                             {
-                                allexist = true;
+                                anyAlreadyListed = true;
                                 // already exists
                             }
                             else
@@ -765,7 +765,7 @@ namespace RiMAP.UI.BatchGUI
                 }
 
                 #region messages stating what happened
-                if (allexist)
+                if (anyAlreadyListed)
                 {
                     if (appendedSome)
                     {
@@ -945,10 +945,10 @@ namespace RiMAP.UI.BatchGUI
                         if (MainModule.ListOfProjectInfo.Count > 0)
                         {
                             // there is atleast one project .scanposes.rdbx file
-                            bool inventorTblExists = Task.Run(async () => { return await GeodataLibrary.ProjectExists(gdbRiMAP, MainModule.ListOfProjectInfo[0].ProjectName); }).Result;
+                            bool projectExists = Task.Run(async () => { return await GeodataLibrary.ProjectExists(gdbRiMAP, MainModule.ListOfProjectInfo[0].ProjectName); }).Result;
                             // Only the first entry's ProjectName is looked up. A project whose
                             // info list is empty is treated as new.
-                            if (inventorTblExists)
+                            if (projectExists)
                             {
                                 projectsAlreadyExist++;
                                 // Stores the .rpp file name, not the project name read from the
@@ -1024,8 +1024,8 @@ namespace RiMAP.UI.BatchGUI
                         if (MainModule.ListOfProjectInfo.Count > 0)
                         {
                             // there is atleast one project .scanposes.rdbx file
-                            bool inventorTblExists = Task.Run(async () => { return await GeodataLibrary.ProjectExists(gdbRiMAP, MainModule.ListOfProjectInfo[0].ProjectName); }).Result;
-                            if (inventorTblExists)
+                            bool projectExists = Task.Run(async () => { return await GeodataLibrary.ProjectExists(gdbRiMAP, MainModule.ListOfProjectInfo[0].ProjectName); }).Result;
+                            if (projectExists)
                             {
                                 // Full-path form, matching what UnselectSpecificProjectsInList
                                 // rebuilds from each item.
@@ -1105,7 +1105,7 @@ namespace RiMAP.UI.BatchGUI
                     // selection is already updated when this method returns.
                     case MessageBoxResult.Yes:
                         //remove ALL of those existing projects from the import list
-                        int countOfUnselected = Task.Run(async () => { return await UnselectProjectsWhichAlreadyExist(); }).Result;
+                        _ = Task.Run(async () => { return await UnselectProjectsWhichAlreadyExist(); }).Result;
                         return 1;
 
                     // No leaves every selected project in place, and the existing ones will be
@@ -1541,29 +1541,29 @@ namespace RiMAP.UI.BatchGUI
                 // projects were not imported."
                 if (failuresCount > 0)
                 {
-                    string gg = "";
+                    string importedText = "";
                     switch (batchProjNumber)
                     {
                         case 0:
-                            gg = "No projects in the batch were imported successfully. ";
+                            importedText = "No projects in the batch were imported successfully. ";
                             break;
                         case 1:
-                            gg = "1 project in the batch has been imported successfully. ";
+                            importedText = "1 project in the batch has been imported successfully. ";
                             break;
                         default:
-                            gg = batchProjNumber + " projects in the batch have been imported successfully. ";
+                            importedText = batchProjNumber + " projects in the batch have been imported successfully. ";
                             break;
                     }
-                    string gh = "";
+                    string notImportedText = "";
                     if (failuresCount == 1)
                     {
-                        gh = "1 project in the batch was not imported. ";
+                        notImportedText = "1 project in the batch was not imported. ";
                     }
                     else
                     {
-                        gh = failuresCount + " projects were not imported.";
+                        notImportedText = failuresCount + " projects were not imported.";
                     }
-                    MessageBox.Show(gg + gh);
+                    MessageBox.Show(importedText + notImportedText);
                 }
                 else if (batchProjNumber == 1)
                 {
@@ -2339,12 +2339,12 @@ namespace RiMAP.UI.BatchGUI
                 {
                     // In finally, so the workspace counts are refreshed whether the import
                     // succeeded, failed or threw.
-                    var polyTask = UtilitiesLibrary.GetWspInfoCounts(Properties.Settings.Default.RiMAP_SelectedDatabase_Path);
-                    await polyTask;
-                    MainModule.ProjTrajCounts = polyTask.Result;
+                    var taskWspCounts = UtilitiesLibrary.GetWspInfoCounts(Properties.Settings.Default.RiMAP_SelectedDatabase_Path);
+                    await taskWspCounts;
+                    MainModule.ProjTrajCounts = taskWspCounts.Result;
 
                     IsRunValid = true; // NEEDS TO BE TRUE to RESET the RUN button
-                    polyTask = null;
+                    taskWspCounts = null;
                 }
             }
             else

@@ -249,7 +249,7 @@ namespace RiMAP.UI.BatchGUI
                 if (dlg.ShowDialog() == true)
                 {
                     string pathAndName = dlg.FileName;
-                    string projFolder;
+                    string projFilePath;
                     using (StreamWriter outputFile = new StreamWriter(pathAndName))
                     {
                         foreach (BatchProjectItem bitem in BatchCreateProjectList)
@@ -259,8 +259,8 @@ namespace RiMAP.UI.BatchGUI
                                 // Each line is the full .rpp path, e.g. C:\Data\P1 plus \ plus
                                 // a.rpp gives C:\Data\P1\a.rpp. An existing file of that name is
                                 // overwritten.
-                                projFolder = bitem.ProjectFilePath + "\\" + bitem.ProjectFileName;
-                                outputFile.WriteLine(projFolder);
+                                projFilePath = bitem.ProjectFilePath + "\\" + bitem.ProjectFileName;
+                                outputFile.WriteLine(projFilePath);
                             }
                         }
                     }
@@ -284,7 +284,7 @@ namespace RiMAP.UI.BatchGUI
 
             string[] dirFileList = new string[0];
 
-            CreateTabFilePathName = selectedPath.ToString();
+            CreateTabFilePathName = selectedPath;
 
             // A new collection replaces the old one before the scan, so the previous rows are gone
             // even when this folder holds no .rpp files.

@@ -1152,8 +1152,8 @@ namespace RiMAP.UI.DMWindow
                     var FolderContent = userContent.PortalItems;
 
                     log.Debug($"User folder content count {FolderContent.Count()}");
-                    var checkit = UtilitiesLibrary.CheckForRiMAPItems(FolderContent);
-                    switch (checkit)
+                    var rimapItemCount = UtilitiesLibrary.CheckForRiMAPItems(FolderContent);
+                    switch (rimapItemCount)
                     {
                         case RimapCheckFolderStatus.NoRiMAPItems: // Publish.
                             log.Debug("Check folder found no rimap items -> set up for Publish");
@@ -1316,11 +1316,11 @@ namespace RiMAP.UI.DMWindow
                                 }
                                 if (prj != null)
                                 {
-                                    var same = 0;
+                                    var differences = 0;
                                     //compare date time
                                     if (p.RppLastModifiedDateTime != prj.RppLastModifiedDateTime)
                                     {
-                                        same++;
+                                        differences++;
                                         log.Debug($"    [1] Sync check not succeeded because: rpp last mod dates are different {p.ProjectName}");
                                         snyc_check = false;
                                         lstSyncFindings.Add(p.ProjectName + ": RppLastModifiedDate different\n");
@@ -1336,7 +1336,7 @@ namespace RiMAP.UI.DMWindow
                                     if (p.TrajectoryCount != prj.TrajectoryCount)
                                     {
                                         log.Debug($"    local traj count {p.TrajectoryCount} != portal traj count of {prj.TrajectoryCount}");
-                                        same++;
+                                        differences++;
                                         log.Debug($"    [2] Sync check not succeeded because: trajecory count is different {p.ProjectName}");
                                         snyc_check = false;
                                         lstSyncFindings.Add(p.ProjectName + ": Trajectory count different\n");
@@ -1349,7 +1349,7 @@ namespace RiMAP.UI.DMWindow
                                     // Matching projects with no differences are also listed, so
                                     // ExistingProjects ends up naming every local project that is
                                     // found in the portal.
-                                    if (same == 0)
+                                    if (differences == 0)
                                     {
                                         log.Debug($"Existing project : " + prj.ProjectName);
                                         ExistingProjects = ExistingProjects + "• " + prj.ProjectName + "\n";
@@ -2255,17 +2255,17 @@ namespace RiMAP.UI.DMWindow
                 // this goes to work out if the portal folder content is valid
                 await RunInitializePortal(MainModule.SelectedPortal);
             }
-            catch (Exception wesAndersonwhereAreYouExceptionError)
+            catch (Exception ex)
             {
-                if (wesAndersonwhereAreYouExceptionError.Message == "Database platform mismatch")
+                if (ex.Message == "Database platform mismatch")
                 {
                     log.Error("Database platform mismatch");
                     IsSyncValid = false;
                     IsPublishValid = false;
-                    throw wesAndersonwhereAreYouExceptionError;
+                    throw ex;
                 }
-                log.Error("Error caught on Get Portal Status, could not reach the portal to establish DM status: " + wesAndersonwhereAreYouExceptionError);
-                throw wesAndersonwhereAreYouExceptionError;
+                log.Error("Error caught on Get Portal Status, could not reach the portal to establish DM status: " + ex);
+                throw ex;
             }
             finally
             {
@@ -2492,7 +2492,7 @@ namespace RiMAP.UI.DMWindow
             {
                 Mouse.OverrideCursor = Cursors.Wait;
 
-                bool bFlag = false;
+                bool anyReimported = false;
                 ShowProgressLocalProjName = true;
                 UpdateLocalProjNameText = "";
                 foreach (ProjectStatusVisDM t in _PSV)
@@ -2517,11 +2517,11 @@ namespace RiMAP.UI.DMWindow
                         // it.
                         MainModule.MainRppItemPath = t.project_path;
                         await RunImportForDMAsync();
-                        bFlag = true;
+                        anyReimported = true;
                     }
                 }
                 // The lists are rebuilt only when at least one project was re-imported.
-                if (bFlag == true)
+                if (anyReimported == true)
                 {
                     DisplayUpdateAllLocalNotUTD = false;
                     PopulateDMLists();
@@ -2809,7 +2809,7 @@ namespace RiMAP.UI.DMWindow
                     // Only items tagged "RiMAPItem" are counted. The folder is emptied when it
                     // holds some, but not exactly 6, of them. A folder with no tagged items is
                     // left as it is.
-                    if (iFoundItems > 0 && iFoundItems != 6) //there may no be any items. In this case, do not clear out any items.
+                    if (iFoundItems > RimapCheckFolderStatus.NoRiMAPItems && iFoundItems != RimapCheckFolderStatus.FullRiMAPItems) //there may no be any items. In this case, do not clear out any items.
                     {
                         log.Info("Cleaning out the publish folder because partial RiMAP items were found");
                         var iTaskDeleted = PortalLibrary.DeleteAllFromFolder(MainModule.SelectedPortal, RiMAPFolderID, false, log);
@@ -2891,10 +2891,10 @@ namespace RiMAP.UI.DMWindow
                                 }
                                 else
                                 {
-                                    var messageTime = taskPublishContent2.Result.Item2.ToString();
+                                    var failureMessage = taskPublishContent2.Result.Item2.ToString();
                                     if (taskPublishContent2.Result.Item2.ToString()=="0")
                                     {
-                                        messageTime = "Request to the Portal timed out. Please check your Portal access and network before trying again.";
+                                        failureMessage = "Request to the Portal timed out. Please check your Portal access and network before trying again.";
                                     }
                                     log.Error($"Publish failed: " + taskPublishContent2.Result.Item2.ToString());
                                     ProgressText = "Publish Failed";
@@ -2903,7 +2903,7 @@ namespace RiMAP.UI.DMWindow
                                     // folder cleanup still runs.
                                     if (taskPublishContent2.Result.Item2.ToString() != "Process cancelled by user.")
                                     {
-                                        MessageBox.Show(messageTime, "Publish failed");
+                                        MessageBox.Show(failureMessage, "Publish failed");
                                     }
                                     //cleans out the items in the folder from the publish function (if there are any)
                                     var iTaskDeleted4 = PortalLibrary.DeleteAllFromFolder(MainModule.SelectedPortal, RiMAPFolderID, CreateFolder, log);
@@ -2929,17 +2929,17 @@ namespace RiMAP.UI.DMWindow
                                 break;
                             case System.Windows.MessageBoxResult.No:
 
-                                var messageTime0 = taskPublishContent.Result.Item2.ToString();
+                                var failureMessage2 = taskPublishContent.Result.Item2.ToString();
                                 if (taskPublishContent.Result.Item2.ToString() == "0")
                                 {
-                                    messageTime0 = "Request to the Portal timed out. Please check your connection to the Portal and network before trying again.";
+                                    failureMessage2 = "Request to the Portal timed out. Please check your connection to the Portal and network before trying again.";
                                 }
                                 log.Error($"Publish failed: " + taskPublishContent.Result.Item2.ToString());
                                 ProgressText = "Publish Failed";
 
                                 if (taskPublishContent.Result.Item2.ToString() != "Process cancelled by user.")
                                 {
-                                    MessageBox.Show(messageTime0, "Publish failed");
+                                    MessageBox.Show(failureMessage2, "Publish failed");
                                 }
                                 var iTaskDeleted2 = PortalLibrary.DeleteAllFromFolder(MainModule.SelectedPortal, RiMAPFolderID, CreateFolder, log);
                                 await iTaskDeleted2;

@@ -141,7 +141,6 @@ public partial class DataManagementProWindow : ProWindow
 
     private void btnDelProj_Click(object sender, RoutedEventArgs e)
     {
-        var vm = (DMProWindowViewModel)this.DataContext;
     }
 
     private void DeleteCheckBoxClicked(object sender, RoutedEventArgs e)

@@ -40,8 +40,8 @@ internal class PortalComboBox : ComboBox
 
     internal async void PopulatePortalList()
     {
-        var stt = new Stopwatch();
-        stt.Start();
+        var stopwatch = new Stopwatch();
+        stopwatch.Start();
 
         // The portal manager is queried on the QueuedTask worker, not the UI thread.
         await QueuedTask.Run(() =>
@@ -56,19 +56,18 @@ internal class PortalComboBox : ComboBox
                     }
                 }
             }
-            var count = ItemCollection.Count;
         });
         var wanted = ItemCollection.OfType<ComboBoxItem>().FirstOrDefault(i => i.Text == _wantedPortal);
         SelectedItem = wanted ?? ItemCollection.FirstOrDefault();
-        stt.Stop();
-        var _sts = stt.Elapsed;
-        log.Debug("On Ribbon POPULATEPORTALLIST took: " + _sts.TotalMilliseconds.ToString());
+        stopwatch.Stop();
+        var elapsed = stopwatch.Elapsed;
+        log.Debug("On Ribbon POPULATEPORTALLIST took: " + elapsed.TotalMilliseconds.ToString());
     }
 
     internal void UpdateCombo()
     {
-        var stt = new Stopwatch();
-        stt.Start();
+        var stopwatch = new Stopwatch();
+        stopwatch.Start();
 
         _wantedPortal = (SelectedItem as ComboBoxItem)?.Text ?? SelectedItem as string;
         Clear();
@@ -79,9 +78,9 @@ internal class PortalComboBox : ComboBox
 
         Enabled = true;
         SelectedItem = ItemCollection.FirstOrDefault();
-        stt.Stop();
-        var _sts = stt.Elapsed;
-        log.Debug("On Ribbon UPDATECOMBO took: " + _sts.TotalMilliseconds.ToString());
+        stopwatch.Stop();
+        var elapsed = stopwatch.Elapsed;
+        log.Debug("On Ribbon UPDATECOMBO took: " + elapsed.TotalMilliseconds.ToString());
 
     }
 

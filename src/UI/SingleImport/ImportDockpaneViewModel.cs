@@ -80,8 +80,6 @@ namespace RiMAP.UI.SingleImport
             UtilitiesLibrary.ConfigureLogging("Single Data Import");
             MainModule.ImportDockpane = this;
 
-            IReadOnlyCollection<rppScanRecord> item = MainModule.ListOfScanRecords;
-
             UtilitiesLibrary.RunOnUiThread(() =>
             {
                 // Lets WPF bindings read ListOfScanRecords while other threads change it, provided
@@ -527,11 +525,11 @@ namespace RiMAP.UI.SingleImport
                 finally
                 {
                     // get a count of what's in the DB destination path
-                    Task<Tuple<long, long>> Task12 = UtilitiesLibrary.GetWspInfoCounts(RiMAP.Properties.Settings.Default.RiMAP_SelectedDatabase_Path);
+                    Task<Tuple<long, long>> taskWspCounts = UtilitiesLibrary.GetWspInfoCounts(RiMAP.Properties.Settings.Default.RiMAP_SelectedDatabase_Path);
                     // Counts are read from the database path saved in settings and are refreshed
                     // even when the import failed or was declined.
-                    await Task12; 
-                    MainModule.ProjTrajCounts = Task12.Result;
+                    await taskWspCounts; 
+                    MainModule.ProjTrajCounts = taskWspCounts.Result;
 
                     // Disposed here on every path through the try, including the early return
                     // after a declined overwrite.

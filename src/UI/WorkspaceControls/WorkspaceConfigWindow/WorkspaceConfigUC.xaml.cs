@@ -12,7 +12,6 @@ namespace RiMAP.UI.WorkspaceControls.WorkspaceConfigWindow
     {
         public WorkspaceConfigUC()
         {
-            var test = (WorkspaceConfigViewModel)this.DataContext;
             InitializeComponent();
         }
 

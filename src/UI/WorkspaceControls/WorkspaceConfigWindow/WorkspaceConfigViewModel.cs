@@ -906,13 +906,13 @@ namespace RiMAP.UI.WorkspaceControls.WorkspaceConfigWindow
 
                     List<JToken> oldWorkspaces = new List<JToken>();
                     // loop through all of the workspaces to see if we have it already
-                    JArray array1 = (JArray)contents["Workspaces"];
+                    JArray workspaces = (JArray)contents["Workspaces"];
 
                     // Entries match on exact string equality of "Folder", so paths differing only
                     // in case or a trailing separator count as different workspaces. Each match
                     // prompts separately, and the answer to the last matching entry decides
                     // whether the new entry is added.
-                    foreach (JToken arrayItem in array1)
+                    foreach (JToken arrayItem in workspaces)
                     {
                         //convert to a string, otherwise comparison doesn't work.
                         if (arrayItem["Folder"].ToString() == newWorkspace["Folder"].ToString())
@@ -951,11 +951,11 @@ namespace RiMAP.UI.WorkspaceControls.WorkspaceConfigWindow
 
                         foreach (var oldWorkspace in oldWorkspaces)
                         {
-                            array1.Remove(oldWorkspace);
+                            workspaces.Remove(oldWorkspace);
                         }
 
                         // this is good to go.
-                        array1.Add(newWorkspace);
+                        workspaces.Add(newWorkspace);
                         buildSuccessful = true;
                         log.Debug("Workspace added to config file.");
                     }
@@ -1003,10 +1003,9 @@ namespace RiMAP.UI.WorkspaceControls.WorkspaceConfigWindow
 
         private JObject newWorkspaceJObject()
         {
-            JObject newWorkspace = new JObject();
             // Every entry is written with Accessible set to "yes". An empty string is written for
             // any option that was not chosen.
-            newWorkspace = new JObject
+            JObject newWorkspace = new JObject
             (
                 new JProperty("Name", this.WorkspaceConfig.WorkspaceName),
                 new JProperty("Folder", this.WorkspaceConfig.WorkspaceFolder),

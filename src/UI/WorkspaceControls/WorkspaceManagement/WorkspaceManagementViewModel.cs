@@ -413,32 +413,32 @@ namespace RiMAP.UI.WorkspaceControls.WorkspaceManagement
                     JsonTextReader reader = new JsonTextReader(configFile);
                     jsonConfig = (JObject)JToken.ReadFrom(reader);
                     var workspaces = (JArray)jsonConfig["Workspaces"];
-                    foreach (var file in workspaces)
+                    foreach (var wspEntry in workspaces)
                     {
                         // Each workspace adds two entries to MainModule.ListWspDb, its connection
                         // path and its GDB path. DeleteWorkspaceFromConfigFile removes the same
                         // two, so both methods must keep this pairing.
-                        MainModule.ListWspNames.Add(file["Name"].ToString());
-                        MainModule.ListWspDb.Add(file["DatabaseConnectionPath"].ToString());
-                        MainModule.ListWspDb.Add(file["GDBPath"].ToString());
+                        MainModule.ListWspNames.Add(wspEntry["Name"].ToString());
+                        MainModule.ListWspDb.Add(wspEntry["DatabaseConnectionPath"].ToString());
+                        MainModule.ListWspDb.Add(wspEntry["GDBPath"].ToString());
                     }
-                    foreach (var file in workspaces)
+                    foreach (var wspEntry in workspaces)
                     {
-                        ListOfWorkspaceFolders.Add((string)file["Folder"]);
+                        ListOfWorkspaceFolders.Add((string)wspEntry["Folder"]);
                         // Only the config list add is inside the lock. The folder list add just
                         // above is not.
                         lock (_lockItemCollection)
                         {
                             ListOfWorkspaceConfigs.Add(new WorkspaceConfig
                             {
-                                WorkspaceName = (String)file["Name"],
-                                WorkspaceFolder = (String)file["Folder"],
-                                FileGDBPath = (String)file["GDBPath"],
-                                DbConnectionPath = (String)file["DatabaseConnectionPath"],
-                                DbPlatform = (String)file["DatabasePlatform"],
-                                RegisteredPortalPath = (String)file["Portal"],
-                                PortalFolder = (String)file["PortalFolder"],
-                                Accessible = AccessTestFolder((String)file["Folder"])
+                                WorkspaceName = (String)wspEntry["Name"],
+                                WorkspaceFolder = (String)wspEntry["Folder"],
+                                FileGDBPath = (String)wspEntry["GDBPath"],
+                                DbConnectionPath = (String)wspEntry["DatabaseConnectionPath"],
+                                DbPlatform = (String)wspEntry["DatabasePlatform"],
+                                RegisteredPortalPath = (String)wspEntry["Portal"],
+                                PortalFolder = (String)wspEntry["PortalFolder"],
+                                Accessible = AccessTestFolder((String)wspEntry["Folder"])
                             });
                         }
                     }
@@ -519,32 +519,32 @@ namespace RiMAP.UI.WorkspaceControls.WorkspaceManagement
                 {
                     try
                     {
-                        var popNameList = new List<JToken>();
+                        var entriesToRemove = new List<JToken>();
                         using (StreamReader configFile = File.OpenText(ConfigFilePath))
                         {
                             JsonTextReader reader = new JsonTextReader(configFile);
                             jsonConfig = (JObject)JToken.ReadFrom(reader);
                             var wspArray = (JArray)jsonConfig["Workspaces"];
-                            foreach (var file in wspArray)
+                            foreach (var wspEntry in wspArray)
                             {
                                 // The nullable cast turns a missing Folder key into null instead
                                 // of throwing, so such entries never match.
-                                if ((string?)file["Folder"] == SelectedWorkspaceS)
+                                if ((string?)wspEntry["Folder"] == SelectedWorkspaceS)
                                 {
-                                    popNameList.Add(file);
-                                    folderValue = (String)file["Folder"];
-                                    MainModule.ListWspNames.Remove(file["Name"].ToString());
-                                    MainModule.ListWspDb.Remove(file["DatabaseConnectionPath"].ToString());
-                                    MainModule.ListWspDb.Remove(file["GDBPath"].ToString());
+                                    entriesToRemove.Add(wspEntry);
+                                    folderValue = (String)wspEntry["Folder"];
+                                    MainModule.ListWspNames.Remove(wspEntry["Name"].ToString());
+                                    MainModule.ListWspDb.Remove(wspEntry["DatabaseConnectionPath"].ToString());
+                                    MainModule.ListWspDb.Remove(wspEntry["GDBPath"].ToString());
                                 }
                             }
 
                             // Matches are collected first and removed in a second loop, because
                             // removing from a JArray while enumerating it throws
                             // InvalidOperationException.
-                            foreach (JToken file in popNameList)
+                            foreach (JToken wspEntry in entriesToRemove)
                             {
-                                wspArray.Remove(file);
+                                wspArray.Remove(wspEntry);
                             }
                         }
                         // The write happens after the reader's using block has closed the file.
@@ -614,26 +614,26 @@ namespace RiMAP.UI.WorkspaceControls.WorkspaceManagement
                             JsonTextReader reader = new JsonTextReader(configFile);
                             jsonConfig = (JObject)JToken.ReadFrom(reader);
                             var wspArrayJson = (JArray)jsonConfig["Workspaces"];
-                            foreach (var file in wspArrayJson)
+                            foreach (var wspEntry in wspArrayJson)
                             {
-                                if ((string?)file["Folder"] == SelectedWorkspaceS)
+                                if ((string?)wspEntry["Folder"] == SelectedWorkspaceS)
                                 {
-                                    file["Folder"] = NewWorkspacePath;
+                                    wspEntry["Folder"] = NewWorkspacePath;
                                     // The C# literal is the regex for a single backslash, so the
                                     // path splits on folders. For example, "D:\Work\RiverA" gives
                                     // { "D:", "Work", "RiverA" } and the name "RiverA". A trailing
                                     // backslash makes the last element, and so the name, empty.
                                     var wspPathFinal = Regex.Split(NewWorkspacePath, "\\\\");
                                     folderValue = wspPathFinal[wspPathFinal.Length - 1];
-                                    file["Name"] = folderValue;
+                                    wspEntry["Name"] = folderValue;
                                     var FGDBpathNew = string.Empty;
                                     var DBpathNew = string.Empty;
                                     // A file geodatabase is a directory, so it is checked with
                                     // AccessTestFolder. A database connection is a file, so it is
                                     // checked with AccessTestFile.
-                                    if ((String?)file["DatabasePlatform"] == "FileGDB")
+                                    if ((String?)wspEntry["DatabasePlatform"] == "FileGDB")
                                     {
-                                        var fgdbPathFinal = Regex.Split((String?)file["GDBPath"], "\\\\");
+                                        var fgdbPathFinal = Regex.Split((String?)wspEntry["GDBPath"], "\\\\");
                                         // Only the file name of the old path is kept and joined to
                                         // the new folder. For example, old "C:\Old\Proj\Proj.gdb"
                                         // with new folder "D:\Proj" gives "D:\Proj\Proj.gdb".
@@ -646,37 +646,37 @@ namespace RiMAP.UI.WorkspaceControls.WorkspaceManagement
                                             // is discarded with jsonConfig.
                                             return false;
                                         }
-                                        file["GDBPath"] = FGDBpathNew;
+                                        wspEntry["GDBPath"] = FGDBpathNew;
                                     }
                                     else
                                     {
-                                        var dbPathFinal = Regex.Split((String?)file["DatabaseConnectionPath"], "\\\\");
+                                        var dbPathFinal = Regex.Split((String?)wspEntry["DatabaseConnectionPath"], "\\\\");
                                         DBpathNew = System.IO.Path.Combine(NewWorkspacePath, dbPathFinal[dbPathFinal.Length - 1]);
                                         if (AccessTestFile(DBpathNew) == "no")
                                         {
                                             MessageBox.Show("The Database connection file associated with this workspace was not found at the new location. Make sure you have selected the correct workspace folder or create a new workspace here.", "No database connection found", MessageBoxButton.OK, MessageBoxImage.Warning);
                                             return false;
                                         }
-                                        file["DatabaseConnectionPath"] = DBpathNew;
+                                        wspEntry["DatabaseConnectionPath"] = DBpathNew;
                                     } 
                                     // The accessibility flag is also written into the JSON entry,
                                     // and the new WorkspaceConfig below reads it back from there.
-                                    file["Accessible"] = AccessTestFolder(NewWorkspacePath);
-                                    ListOfWorkspaceFolders.Add((string)file["Folder"]);
+                                    wspEntry["Accessible"] = AccessTestFolder(NewWorkspacePath);
+                                    ListOfWorkspaceFolders.Add((string)wspEntry["Folder"]);
                                     // The config list is changed under the lock registered in the
                                     // constructor, matching ParseConfigFile.
                                     lock (_lockItemCollection)
                                     {
                                         ListOfWorkspaceConfigs.Add(new WorkspaceConfig
                                         {
-                                            WorkspaceName = (String)file["Name"],
-                                            WorkspaceFolder = (String)file["Folder"],
+                                            WorkspaceName = (String)wspEntry["Name"],
+                                            WorkspaceFolder = (String)wspEntry["Folder"],
                                             FileGDBPath = FGDBpathNew,
                                             DbConnectionPath = DBpathNew,
-                                            DbPlatform = (String)file["DatabasePlatform"],
-                                            RegisteredPortalPath = (String)file["Portal"],
-                                            PortalFolder = (String)file["PortalFolder"],
-                                            Accessible = (String)file["Accessible"]
+                                            DbPlatform = (String)wspEntry["DatabasePlatform"],
+                                            RegisteredPortalPath = (String)wspEntry["Portal"],
+                                            PortalFolder = (String)wspEntry["PortalFolder"],
+                                            Accessible = (String)wspEntry["Accessible"]
                                         });
                                     }
                                 }

@@ -61,7 +61,6 @@ namespace RiMAP.UI.WorkspaceControls.WorkspaceManagement
     {
         public WorkspaceManagementProWindow()
         {
-            var viewModel = (WorkspaceManagementViewModel)this.DataContext;
             InitializeComponent();
         }
 
@@ -73,15 +72,12 @@ namespace RiMAP.UI.WorkspaceControls.WorkspaceManagement
         /// <param name="e">The event data containing information about the selection change.</param>
         public void WorkspacesCombobox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var viewModel = (WorkspaceManagementViewModel)this.DataContext;
-
             // SelectedIndex is -1 when the selection is cleared, so the typed text is left as it
             // is.
             if (this.WorkspacesCombobox.SelectedIndex >= 0)
             {
                 // The combobox text is whatever the item's ToString returns.
-                String tt = this.WorkspacesCombobox.Items[this.WorkspacesCombobox.SelectedIndex].ToString();
-                WorkspacesCombobox.Text = tt;
+                WorkspacesCombobox.Text = this.WorkspacesCombobox.Items[this.WorkspacesCombobox.SelectedIndex].ToString();
             }
         }
     }

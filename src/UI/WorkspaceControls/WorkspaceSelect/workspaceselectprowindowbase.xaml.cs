@@ -128,12 +128,11 @@ namespace RiMAP.UI.WorkspaceControls.WorkspaceSelect
         /// <param name="e"></param>
         public void Window_SaveButton(object sender, System.Windows.RoutedEventArgs e)
         {
-            int test = 0;
-            test = WorkspaceConfigVM.Saving();
+            int saveResult = WorkspaceConfigVM.Saving();
             
             // A value other than 0, 1 or 2 matches no case, so no message appears and the window
             // stays open.
-            switch (test)
+            switch (saveResult)
             {
                 case 0:
                     {
