@@ -251,12 +251,12 @@ namespace RiMAP
                 // the count logged further down.
                 log.Debug($"Total number of Rdbx records: {ocScanRecords.Count()}");
 
-                var recordListCount = new List<string>();
+                var readRecordNames = new List<string>();
                 Dictionary<string, rppScanRecord> dictScanRecords = new Dictionary<string, rppScanRecord>();
-                // readPOFXcount counts only the files actually read. RP3DNOTCOUNTED counts every
-                // non-excluded record, including those skipped for size.
+                // readPOFXcount counts only the files actually read. nonExcludedRecordIndex counts
+                // every non-excluded record, including those skipped for size.
                 int readPOFXcount = 0;
-                int RP3DNOTCOUNTED = 0;
+                int nonExcludedRecordIndex = 0;
                 var recordsToExclude = new List<string>();
                 Dictionary<int, string> RecordNameArray = new Dictionary<int, string>();
 
@@ -320,13 +320,13 @@ namespace RiMAP
                         {
                             log.Debug($"~~~~~~~~~~~~~~~~~~~~~BUILD RECORD LIST..... RECORD {lasDataRecord.RecordName}");
                             log.Debug($"pofx path: {lasDataRecord.RDBPofxIndiPath}");
-                            log.Debug($"check.....{RP3DNOTCOUNTED}, ");
+                            log.Debug($"check.....{nonExcludedRecordIndex}, ");
 
                             log.Debug($"...record name: {lasDataRecord.RecordName}");
                             // Keys run 0, 1, 2, … over every non-excluded record, including those
                             // later found too small, so they never collide.
-                            RecordNameArray.Add(RP3DNOTCOUNTED, lasDataRecord.RecordName);
-                            RP3DNOTCOUNTED++;
+                            RecordNameArray.Add(nonExcludedRecordIndex, lasDataRecord.RecordName);
+                            nonExcludedRecordIndex++;
                             // FileInfo.Length throws FileNotFoundException when the trajectory
                             // file is absent. That is what routes a missing file into the catch
                             // below.
@@ -356,9 +356,9 @@ namespace RiMAP
                                 // The same record name can be read more than once, so names are
                                 // deduplicated here. RecordCount then reflects unique records
                                 // actually read.
-                                if (!(recordListCount.Contains(lasDataRecord.RecordName)))
+                                if (!(readRecordNames.Contains(lasDataRecord.RecordName)))
                                 {
-                                    recordListCount.Add(lasDataRecord.RecordName);
+                                    readRecordNames.Add(lasDataRecord.RecordName);
                                 }
                             }
                             else
@@ -402,15 +402,15 @@ namespace RiMAP
                 }
                 // Example: if 12 records remain, 2 have small files and 10 are read, then
                 // RecordCount becomes 10 while the progress message ends at 12 of 12.
-                MainModule.RecordCount = recordListCount.Count();
+                MainModule.RecordCount = readRecordNames.Count();
                 int i2 = 1;
-                foreach (string item in recordListCount)
+                foreach (string item in readRecordNames)
                 {
                     log.Debug($" {i2} RECORD: " + item);
                     i2++;
                 }
 
-                log.Info($"Total number of unique Records: {recordListCount.Count()}");
+                log.Info($"Total number of unique Records: {readRecordNames.Count()}");
                 log.Info($"Total number of records in the RecordsDict: {MainModule.Recordsdict.Count()}");
 
                 //! helper to calculate the capture time and distance of the different records based on the POFXEdges

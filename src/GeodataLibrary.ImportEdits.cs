@@ -44,10 +44,10 @@ namespace RiMAP
             try
             {
 
-                List<string> recordListCount = new List<string>();
+                List<string> readRecordNames = new List<string>();
                 Dictionary<string, rppScanRecord> dictScanRecords = new Dictionary<string, rppScanRecord>();
-                int count2 = 0;
-                int count3 = 0;
+                int readPofCount = 0;
+                int nonExcludedRecordIndex = 0;
                 List<string> recordsToExclude = new List<string>() { };
                 Dictionary<int, string> RecordNameArray = new Dictionary<int, string>();
 
@@ -123,14 +123,14 @@ namespace RiMAP
                         {
                             log.Debug("~~~~~~~~~~~~~~~~~~~~~BUILD RECORD LIST..... RECORD " + lasDataRecord.RecordName + "; " + lasDataRecord.RDBPofxIndiPath);
 
-                            log.Debug($"check.....{count3}, ");
+                            log.Debug($"check.....{nonExcludedRecordIndex}, ");
                             log.Debug("..." + lasDataRecord.RecordName);
 
-                            // count3 increases with every record not excluded, including those
-                            // with too-small pof files, so keys stay unique and consecutive from
-                            // 0.
-                            RecordNameArray.Add(count3, lasDataRecord.RecordName);
-                            count3++;
+                            // nonExcludedRecordIndex increases with every record not excluded,
+                            // including those with too-small pof files, so keys stay unique and
+                            // consecutive from 0.
+                            RecordNameArray.Add(nonExcludedRecordIndex, lasDataRecord.RecordName);
+                            nonExcludedRecordIndex++;
 
                             //make sure the pofx index file is greater than 10000 bytes so that we dont map empty records
                             FileInfo filePofIndiInfo = new FileInfo(lasDataRecord.RDBPofxIndiPath);
@@ -146,10 +146,10 @@ namespace RiMAP
 
                                 //ReadPofRdbAsync(...) will create an entry in dictScanRecords with key=p_strScanRecordName 
                                 //for every record in the pof file. 
-                                count2++;
+                                readPofCount++;
                                 Task<Dictionary<string, rppScanRecord>> taskReadPofAsync = RppLibrary.ReadPofRdbAsync(lasDataRecord, ocScanRecords, ocScannerDescription, p_cp);
                                 await taskReadPofAsync;
-                                log.Debug("POF read has run so far: " + count2);
+                                log.Debug("POF read has run so far: " + readPofCount);
 
                                 // Add items from taskReadPofAsync.Result to dictScanRecords
                                 foreach (KeyValuePair<string, rppScanRecord> kvp in taskReadPofAsync.Result)
@@ -162,9 +162,9 @@ namespace RiMAP
                                 }
 
 
-                                if (!recordListCount.Contains(lasDataRecord.RecordName))
+                                if (!readRecordNames.Contains(lasDataRecord.RecordName))
                                 {
-                                    recordListCount.Add(lasDataRecord.RecordName);
+                                    readRecordNames.Add(lasDataRecord.RecordName);
                                 }
                             }
                             else
@@ -204,18 +204,18 @@ namespace RiMAP
                 // RecordCount must be set before EditGeodatabaseObjectsAsync, because
                 // CreateProjectRecordAsync writes it to NumberOfRecords. Only records whose pof
                 // index was large enough and read without error are counted, each name once.
-                MainModule.RecordCount = recordListCount.Count();
+                MainModule.RecordCount = readRecordNames.Count();
 
                 int t = 1;
 
-                foreach (string s in recordListCount)
+                foreach (string s in readRecordNames)
                 {
                     log.Debug(" " + t + " RECORD: " + s);
                     t++;
                 }
 
 
-                log.Info($"Total number of unique Records: {recordListCount.Count()}");
+                log.Info($"Total number of unique Records: {readRecordNames.Count()}");
                 log.Info($"Total number of records in the RecordsDict: {MainModule.Recordsdict.Count()}");
 
                 //! capture time of the records, divided by the scanning system divisor
@@ -354,15 +354,13 @@ namespace RiMAP
                 // The name comes from the project that the first scan record refers to; an empty
                 // ListOfScanRecords throws here, and the catch below only logs it, so the import
                 // continues without clearing.
-                string projectName = MainModule.ListOfProjectInfo[(int)MainModule.ListOfScanRecords[0].ProjectReference].ProjectName;
+                string projectName = MainModule.ListOfProjectInfo[MainModule.ListOfScanRecords[0].ProjectReference].ProjectName;
 
                 await QueuedTask.Run(() =>
                 {
 
                     using (Table table = gdb.OpenDataset<Table>(tblName))
                     {
-                        string projString = "ProjectName = '" + projectName  + "'";
-
                         // Single quotes in the name are doubled so that a name containing an
                         // apostrophe stays one SQL string literal.
                         QueryFilter qf = new QueryFilter()
@@ -569,7 +567,7 @@ namespace RiMAP
 
             Polyline plResult = null;
             ArcGIS.Core.Geometry.SpatialReference srWGS84 = ArcGIS.Core.Geometry.SpatialReferenceBuilder.CreateSpatialReference(4326);
-            ArcGIS.Core.Geometry.SpatialReference srWMAS = ArcGIS.Core.Geometry.SpatialReferenceBuilder.CreateSpatialReference(3857);
+            ArcGIS.Core.Geometry.SpatialReference srWMAS = ArcGIS.Core.Geometry.SpatialReferenceBuilder.CreateSpatialReference(MainModule.defaultProjection);
 
 
             // Must be called on the MCT; on any other thread it throws before reading the file.

@@ -157,7 +157,7 @@ namespace RiMAP
                                     if (!addOIDs.Contains(oid)) continue;
                                     Guid gid = row.GetGlobalID();
                                     string projectname = row[tbProjectDef.FindField("ProjectName")].ToString();
-                                    string projecty = row[tbProjectDef.FindField("ProjectType")].ToString();
+                                    string projectType = row[tbProjectDef.FindField("ProjectType")].ToString();
                                     // Visibility defaults to 1 when the project's GlobalID is not
                                     // a key in the dictionary. A present value is passed through
                                     // unchanged.
@@ -264,7 +264,7 @@ namespace RiMAP
                                     overviewAttr["globalid"] = "{" + overviewFeature.GetGlobalID().ToString().ToUpper() + "}";
                                     overviewAttr["projectid"] = "{" + gid.ToString().ToUpper() + "}";
                                     overviewAttr["projectname"] = projectname;
-                                    overviewAttr["projecttype"] = projecty;
+                                    overviewAttr["projecttype"] = projectType;
                                     // Generalize uses the spatial reference's XY tolerance as the
                                     // maximum deviation. It drops vertices that lie within that
                                     // distance, keeps degenerate parts and does not preserve
@@ -514,11 +514,11 @@ namespace RiMAP
                 }
                 else
                 {
-                    var todo = GDBExistsAsync(dbPath);
-                    await todo;
+                    var gdbExistsTask = GDBExistsAsync(dbPath);
+                    await gdbExistsTask;
 
                     // The task has already completed here, so Result does not block.
-                    if (todo.Result)
+                    if (gdbExistsTask.Result)
                     {
                         await IfGDBExistsAsync(dbPath, gdbType, p_cp);
 

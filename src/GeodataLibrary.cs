@@ -473,7 +473,7 @@ namespace RiMAP
             {
                 try
                 {
-                    using (var tableDefinition = mainGdb.OpenDataset<ArcGIS.Core.Data.Table>(Properties.Settings.Default.RiMAP_Table_Name_Project))
+                    using (var projectTable = mainGdb.OpenDataset<ArcGIS.Core.Data.Table>(Properties.Settings.Default.RiMAP_Table_Name_Project))
                     {
                         // Single quotes are doubled to keep the name a single SQL literal, so
                         // River's Edge becomes 'River''s Edge'. A null projName interpolates as
@@ -484,7 +484,7 @@ namespace RiMAP
                         };
 
                         // An ObjectID selection is enough because only the count is used.
-                        using (ArcGIS.Core.Data.Selection selection = tableDefinition.Select(queryFilter, ArcGIS.Core.Data.SelectionType.ObjectID, ArcGIS.Core.Data.SelectionOption.Normal))    
+                        using (ArcGIS.Core.Data.Selection selection = projectTable.Select(queryFilter, ArcGIS.Core.Data.SelectionType.ObjectID, ArcGIS.Core.Data.SelectionOption.Normal))    
                         {
                             if (selection.GetCount() > 0)
                             {
@@ -515,14 +515,14 @@ namespace RiMAP
             {
                 try
                 {
-                    using (var tableDefinition = mainGdb.OpenDataset<ArcGIS.Core.Data.Table>(Properties.Settings.Default.RiMAP_Table_Name_Project))
+                    using (var projectTable = mainGdb.OpenDataset<ArcGIS.Core.Data.Table>(Properties.Settings.Default.RiMAP_Table_Name_Project))
                     {
                         ArcGIS.Core.Data.QueryFilter queryFilter = new ArcGIS.Core.Data.QueryFilter
                         {
                             WhereClause = $"1=1"
                         };
 
-                        using (ArcGIS.Core.Data.Selection selection = tableDefinition.Select(queryFilter, ArcGIS.Core.Data.SelectionType.ObjectID, ArcGIS.Core.Data.SelectionOption.Normal))
+                        using (ArcGIS.Core.Data.Selection selection = projectTable.Select(queryFilter, ArcGIS.Core.Data.SelectionType.ObjectID, ArcGIS.Core.Data.SelectionOption.Normal))
                         {
                             if (selection.GetCount() > 0)
                             {
@@ -664,7 +664,6 @@ namespace RiMAP
         {
             string destToken;
             ArcGIS.Core.Geometry.Envelope envFullExtent = null;
-            Tuple<int, ArcGIS.Core.Geometry.Envelope> tplFullExtent = new Tuple<int, ArcGIS.Core.Geometry.Envelope>(0, envFullExtent);
             int numRows = 0;
             string user = string.Empty;
             await PortalLibrary.setupFSlayers();

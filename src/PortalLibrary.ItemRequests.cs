@@ -638,10 +638,10 @@ namespace RiMAP
         }
 
         /// <summary>
-        /// Deletes only the folder item whose ID equals taskResultID. If none match, no request is
-        /// sent. The return convention is the same as DeleteAllFromFolder.
+        /// Deletes only the folder item whose ID equals uploadedZipItemId. If none match, no
+        /// request is sent. The return convention is the same as DeleteAllFromFolder.
         /// </summary>
-        internal static async Task<string> DeleteZipfileFromFolder(ArcGISPortal portal, string folderId, string taskResultID, ILog log)
+        internal static async Task<string> DeleteZipfileFromFolder(ArcGISPortal portal, string folderId, string uploadedZipItemId, ILog log)
         {
             string response = string.Empty;
             if (folderId == null)
@@ -663,7 +663,7 @@ namespace RiMAP
               
                 foreach (PortalItem pItem in portalItems)
                 {
-                    if(pItem.ID == taskResultID)
+                    if(pItem.ID == uploadedZipItemId)
                     {
                         string portalUrl = $@"{portal.PortalUri}/sharing/rest/content/users/{user}/items/" + pItem.ID + "/delete";
 

@@ -33,7 +33,7 @@ namespace RiMAP
 
             using (var formContent = new MultipartFormDataContent())
             {
-                var url = new KeyValuePair<string, string>[]
+                var formFields = new KeyValuePair<string, string>[]
                 {
                     new KeyValuePair<string, string>("f", "json"),
                     new KeyValuePair<string, string>("token",token),
@@ -43,7 +43,7 @@ namespace RiMAP
                     new KeyValuePair<string, string>("itemType", "file")
                 };
 
-                foreach (var keyValuePair in url)
+                foreach (var keyValuePair in formFields)
                 {
                     formContent.Add(new StringContent(keyValuePair.Value), keyValuePair.Key);
                 }
@@ -79,9 +79,7 @@ namespace RiMAP
         /// </summary>
         internal static async Task<HttpResponseMessage> PostData(string requestUrl, HttpContent content)
         {
-            var httpResponse = new HttpResponseMessage();
-            httpResponse = await MainModule.HttpClient.PostAsync(requestUrl, content);
-            return httpResponse;
+            return await MainModule.HttpClient.PostAsync(requestUrl, content);
         }
 
         /// <summary>
@@ -94,8 +92,6 @@ namespace RiMAP
             var log = MainModule.Log;
             log.Info(".Get Portal Type.");
 
-            var creds = string.Empty;
-            var url = string.Empty;
             // The type is read from MainModule.SelectedPortal. IsPortal true is treated as
             // Enterprise; anything else stays AGOL.
             PortalInfo info = await MainModule.SelectedPortal.GetPortalInfoAsync();
@@ -293,17 +289,17 @@ namespace RiMAP
                     // A body that is not JSON throws JsonReaderException here, outside the inner
                     // try. It goes straight to the outer catch, which logs and returns without
                     // retrying, so FSlayers stays empty.
-                    JObject jsonString = JsonConvert.DeserializeObject<JObject>(taskGetResponse.Result);
+                    JObject replyObject = JsonConvert.DeserializeObject<JObject>(taskGetResponse.Result);
 
                     // The same body is parsed twice: the Newtonsoft object is used only for the
                     // error check, and the System.Text.Json node for reading layers and tables.
                     jsonNode = JsonNode.Parse(taskGetResponse.Result);
 
-                    if (jsonString["error"] != null)
+                    if (replyObject["error"] != null)
                     {
-                        log.Debug($"error: {jsonString["error"]["code"]}");
+                        log.Debug($"error: {replyObject["error"]["code"]}");
 
-                        if (jsonString["error"]["code"].ToString() == "404")
+                        if (replyObject["error"]["code"].ToString() == "404")
                         {
                             // Only a 404 error code pauses for 1.5 s, and it blocks the calling
                             // thread. Other errors go straight to the next attempt.
@@ -375,7 +371,7 @@ namespace RiMAP
                 // An empty string here stands for every failure: no response, no body, no id, or
                 // an exception.
                 if (portalSelf == null || portalSelf.id == null) return string.Empty;
-                return portalSelf.id.ToString();
+                return portalSelf.id;
             }
             catch (Exception ex)
             {

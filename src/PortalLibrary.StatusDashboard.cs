@@ -55,16 +55,16 @@ namespace RiMAP
                                 {
                                     if (action["type"].ToString() == "filter")
                                     {
-                                        foreach (var targetId in action["targets"])
+                                        foreach (var target in action["targets"])
                                         {
                                             // The target has the form "widget#layer", for example
                                             // "<TABLE_WIDGET_RECORDS>#main". Only the widget part
                                             // is replaced, and the layer part is copied unchanged.
-                                            // A value without '#' makes wt[1] throw, and any text
-                                            // after a second '#' is dropped.
-                                            string[] wt = targetId["targetId"].ToString().Split(new char[] { '#' });
-                                            string itemid = wt[0];
-                                            string layerid = wt[1];
+                                            // A value without '#' makes targetIdParts[1] throw, and
+                                            // any text after a second '#' is dropped.
+                                            string[] targetIdParts = target["targetId"].ToString().Split(new char[] { '#' });
+                                            string itemid = targetIdParts[0];
+                                            string layerid = targetIdParts[1];
 
                                             // A widget prefix that matches none of the three
                                             // placeholders is replaced by an empty string, so the
@@ -83,7 +83,7 @@ namespace RiMAP
                                                 newItemId = tableWidgetId;
                                             }
 
-                                            targetId["targetId"] = newItemId + "#" + layerid;
+                                            target["targetId"] = newItemId + "#" + layerid;
                                         }
                                     }
                                 }

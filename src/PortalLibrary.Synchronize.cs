@@ -331,7 +331,7 @@ namespace RiMAP
         internal static async Task<string[]> CheckStatusDashInProjectDash(ArcGISPortal portal, string itemId, ILog log)
         {
             log.Info("..~~Check Status Dash in Project Dash~~..");
-            string[] futile = new string[0];
+            string[] projectIds = new string[0];
             string sDashboardItemId = itemId;
             
 
@@ -345,7 +345,7 @@ namespace RiMAP
                 // Empty item data means nothing could be read, so no project ids are returned.
                 if (getItemData.Result == string.Empty)
                 {
-                    return futile;
+                    return projectIds;
                 }
 
                 JObject projDashboard = JObject.Parse(getItemData.Result);
@@ -365,7 +365,7 @@ namespace RiMAP
                 // then splits on commas. For example, ["{A1}","{B2}"] gives A1 and B2, and []
                 // gives one empty string. With no '[' the indexing throws, and the catch returns
                 // the empty array.
-                futile = arcadeExp.Split('[')[1].Split(']')[0].Replace("\"", "").Replace("{", "").Replace("}", "").Split(',');
+                projectIds = arcadeExp.Split('[')[1].Split(']')[0].Replace("\"", "").Replace("{", "").Replace("}", "").Split(',');
 
                 
             }
@@ -374,7 +374,7 @@ namespace RiMAP
                 log.Error("Error caught while parsing Dashboard item: " + e);
             }
             log.Info("__~~Check Status Dash in Project Dash~~__done");
-            return futile;
+            return projectIds;
         }
 
 
@@ -476,7 +476,7 @@ namespace RiMAP
                 {
                     return false;
                 }
-                int _flag = 0;
+                int updatedExtentCount = 0;
                 string user = string.Empty;
 
                 await QueuedTask.Run(()=> {
@@ -494,7 +494,7 @@ namespace RiMAP
 
                 if (taskUpdateWebmapExtent.Result)
                 {
-                    _flag += 1;
+                    updatedExtentCount += 1;
                     MainModule.Log.Info("Map extent updated.");
                 }
 
@@ -504,13 +504,13 @@ namespace RiMAP
 
                 if (taskUpdateWebAppExtent.Result)
                 {
-                    _flag += 1;
+                    updatedExtentCount += 1;
                     MainModule.Log.Info("Searcher App extent updated.");
                 }
 
                 // Only the project web map and the searcher app decide the result. The searcher
                 // web map below is still attempted, but its outcome is only logged.
-                if (_flag == 2)
+                if (updatedExtentCount == 2)
                 {
                     MainModule.Log.Debug("_flag = 2. All Extents up-to-date.");
                     bResult = true;

@@ -231,17 +231,16 @@ namespace RiMAP
                 map["itemId"] = webmapItemId; //This is the webmap id (not the feature service id)
                 map["portalUrl"] = portal.PortalUri.ToString();
 
-                var map1 = webappItemDataTemplate.SelectToken("map.appProxy");
-                map1["mapItemId"] = webmapItemId;
+                var appProxy = webappItemDataTemplate.SelectToken("map.appProxy");
+                appProxy["mapItemId"] = webmapItemId;
 
                 //This converts back from the source espg:4326 web map to the internal setting of 102100.
                 //It needs to be consistant with the spatial reference in the Search app template (7.8).
-                var map2 = webappItemDataTemplate.SelectToken("map");
                 // No projection happens here. The envelope's numbers are written unchanged and
                 // only labelled 102100, so the extent passed in must already be in Web Mercator.
                 // The web map below labels the same numbers 3857, which is the same projection.
                 // Any other keys the template had under mapOptions are dropped.
-                map2["mapOptions"] = JObject.FromObject(new
+                map["mapOptions"] = JObject.FromObject(new
                                     {
                                         extent = new
                                         {
@@ -367,14 +366,14 @@ namespace RiMAP
                 }
 
                 //Fix layer refs in Read only group
-                var arr = webappItemDataTemplate.SelectToken("widgetOnScreen.groups");
-                foreach (var jObject in arr)
+                var groups = webappItemDataTemplate.SelectToken("widgetOnScreen.groups");
+                foreach (var group in groups)
                 {
-                    System.Console.WriteLine("groupid: " + jObject["id"]);
-                    if (jObject["id"].ToString() == "dd_group_1")
+                    System.Console.WriteLine("groupid: " + group["id"]);
+                    if (group["id"].ToString() == "dd_group_1")
                     {
                         //set query tool
-                        var widgets = (JArray)jObject["widgets"];
+                        var widgets = (JArray)group["widgets"];
                         foreach (var widget in widgets)
                         {
                             if (widget["id"].ToString() == "widgets_Query_Widget_37")
@@ -392,9 +391,9 @@ namespace RiMAP
                         }
                     }
 
-                    if (jObject["id"].ToString() == "dd_group_3")
+                    if (group["id"].ToString() == "dd_group_3")
                     {
-                        var widgets = (JArray)jObject["widgets"];
+                        var widgets = (JArray)group["widgets"];
                         foreach (var widget in widgets)
                         {
                             //set infographic data source

@@ -71,7 +71,7 @@ namespace RiMAP
             string sPostResult = string.Empty;
             string sResultsFile = string.Empty;
             string sExportFileName = string.Empty;
-            string taskResultID = string.Empty;
+            string uploadedZipItemId = string.Empty;
             string user = string.Empty;
             string tokenDest = string.Empty;
 
@@ -280,7 +280,7 @@ namespace RiMAP
                     return new Tuple<bool, string>(false, sErrMsg);
                 }
 
-                taskResultID = taskUploadGdbZip.Result.id;
+                uploadedZipItemId = taskUploadGdbZip.Result.id;
 
                 // step 3 === publish the Projects Feature Service
                 Random rand = new Random();
@@ -306,7 +306,7 @@ namespace RiMAP
                     // step 3
                     cp.Value += 1;
 
-                    Task<PublishItemResponse> taskPublishItem = PublishItem(portalSelected, user, folderId, taskResultID, JsonConvert.SerializeObject(publishParameters), tokenDest);
+                    Task<PublishItemResponse> taskPublishItem = PublishItem(portalSelected, user, folderId, uploadedZipItemId, JsonConvert.SerializeObject(publishParameters), tokenDest);
                     await taskPublishItem;
                     PublishItemResponse publishResult = taskPublishItem.Result;
                     // Only the first service entry of the response is examined. A null serviceurl
@@ -899,7 +899,7 @@ namespace RiMAP
                 log.Info("__Remove zip file (step 14)__");
 
                 // remove the temp zip file from the portal to conserve storage
-                await DeleteZipfileFromFolder(portalSelected, folderId, taskResultID, log);
+                await DeleteZipfileFromFolder(portalSelected, folderId, uploadedZipItemId, log);
 
                 #endregion step 14
 

@@ -74,7 +74,7 @@ namespace RiMAP
                     // Open a featureClass
                     FeatureLayerCreationParams flayerParams = new FeatureLayerCreationParams(geodatabase.OpenDataset<FeatureClass>(polygonFCName))
                     {
-                        MinimumScale = double.Parse("200000"),
+                        MinimumScale = 200000,
                         MapMemberPosition = MapMemberPosition.AddToTop
                     };
 
@@ -190,7 +190,7 @@ namespace RiMAP
                     {
                         FeatureLayerCreationParams flayerParams = new FeatureLayerCreationParams(featureClass)
                         {
-                            MinimumScale = double.Parse("200000"),
+                            MinimumScale = 200000,
                             // specify the MapMemberPosition to be AddToTop which will add the new layer to the top of the view
                             MapMemberPosition = MapMemberPosition.AddToTop
                         };
@@ -259,7 +259,7 @@ namespace RiMAP
                     {
                         FeatureLayerCreationParams flayerParams = new FeatureLayerCreationParams(location_fc)
                         {
-                            MaximumScale = double.Parse("200000"),
+                            MaximumScale = 200000,
                             MapMemberPosition = MapMemberPosition.AddToTop
                         };
 
@@ -293,7 +293,7 @@ namespace RiMAP
                             // GetDefinition hands back a copy of the layer's CIM definition. The
                             // label edits below change only that copy and take effect when it is
                             // written back with SetDefinition.
-                            var curDefn = (layer as FeatureLayer).GetDefinition() as CIMFeatureLayer;
+                            var curDefn = layer.GetDefinition() as CIMFeatureLayer;
                             if (curDefn == null)
                                 return;
 
@@ -1094,9 +1094,9 @@ namespace RiMAP
                 string rimapGDBPath = Path.Combine(fileGdbPath, fileGdbName);
 
                 // set up method/task for testing
-                Task<bool> todo = GeodataLibrary.GDBExistsAsync(rimapGDBPath);
-                await todo;
-                if (todo.Result == false)
+                Task<bool> gdbExistsTask = GeodataLibrary.GDBExistsAsync(rimapGDBPath);
+                await gdbExistsTask;
+                if (gdbExistsTask.Result == false)
                 {
                     log.Info("Creating a RiMAP.gdb for this project.");                
                     return await QueuedTask.Run<string>(() =>

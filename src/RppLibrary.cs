@@ -149,10 +149,9 @@ namespace RiMAP
                     return null;
                 log.Debug("         _install directory: " + installPath);
 
-                var f = Uri.UnescapeDataString(installPath);
                 // The interpreter is python.exe in the ArcGIS Pro environment at
                 // <InstallDir>\bin\Python\envs\arcgispro-py3.
-                f = Path.Combine(installPath, @"bin\Python\envs\arcgispro-py3");
+                var f = Path.Combine(installPath, @"bin\Python\envs\arcgispro-py3");
 
                 //Full path with file name to the python script
                 var p = Path.Combine(rdbLibPath, "ReadRisd.py");
@@ -426,9 +425,9 @@ namespace RiMAP
                         // next lookup on it raises the NullReferenceException handled below. A
                         // missing file or a failed cast goes to the general handler instead, which
                         // returns only zeros and the note.
-                        double channelChieval = (double)(oScanner["Welnenex Scanners"][scannerType]["value"]);
+                        double bufferValue = (double)(oScanner["Welnenex Scanners"][scannerType]["value"]);
 
-                        string unitChieval = (string)(oScanner["Welnenex Scanners"][scannerType]["unit"]);
+                        string bufferUnit = (string)(oScanner["Welnenex Scanners"][scannerType]["unit"]);
 
                         string scanCategory = (string)(oScanner["Welnenex Scanners"][scannerType]["category"]);
 
@@ -437,7 +436,7 @@ namespace RiMAP
 
                         int noOfSensors = (int)(oScanner["Welnenex Scanners"][scannerType]["no.OfSensors"]);
 
-                        return new Tuple<double, string, string, string, int, int, string>(channelChieval, unitChieval, scanCategory, scanPattern, channelCount, noOfSensors, "this is rest...");
+                        return new Tuple<double, string, string, string, int, int, string>(bufferValue, bufferUnit, scanCategory, scanPattern, channelCount, noOfSensors, "this is rest...");
 
                     }
                 }
@@ -452,11 +451,11 @@ namespace RiMAP
                 // Families not matched below keep these zero values. The note always travels on as
                 // Item7.
                 Tuple<double, string, string, string, int, int, string> defaultReturn = new Tuple<double, string, string, string, int, int, string>(0, "", "", "", 0, 0, incorrectScannerTypeList);
-                string test = "-";
+                string separator = "-";
                 // Splits on a literal '-'. Example: "VQ-880-G" gives family "VQ" and model part
                 // "880". The family checks read scanModel[1], so a type that matches a family but
                 // has no '-' throws out of this handler.
-                string[] scanModel = System.Text.RegularExpressions.Regex.Split(scannerType, test);
+                string[] scanModel = System.Text.RegularExpressions.Regex.Split(scannerType, separator);
                 if (scanModel[0] == "VQ")
                 {
                     // VQ means Airborne LiDAR / BathymetriSystems
@@ -583,8 +582,8 @@ namespace RiMAP
             // Example: "tool 1.8.76" gives "1.8", and "tool .8.76" gives "-1". A string with no
             // space, or a version with no dot, throws IndexOutOfRangeException to the caller.
             var arrMod = modVersion.Split(' ');
-            string test = "\\.";
-            string[] arrVer = System.Text.RegularExpressions.Regex.Split(arrMod[1], test);
+            string separator = "\\.";
+            string[] arrVer = System.Text.RegularExpressions.Regex.Split(arrMod[1], separator);
             if (string.IsNullOrEmpty(arrVer[0]))
             {
                 return "-1";
@@ -626,8 +625,7 @@ namespace RiMAP
                     return false;
                 log.Debug("         _install directory: " + installPath);
 
-                var f = Uri.UnescapeDataString(installPath);
-                f = Path.Combine(installPath, @"bin\Python\envs\arcgispro-py3");
+                var f = Path.Combine(installPath, @"bin\Python\envs\arcgispro-py3");
 
                 //Full path with file name to the python script
                 var p = Path.Combine(rdbLibPath, "Read_full_pofx.py");
@@ -799,7 +797,7 @@ namespace RiMAP
                 // modified, classified, ground, building, colour, noise removal and waveform
                 // counts, class list, a time value, project type and warnings. Fewer fields make
                 // the log call below throw, and the method returns null.
-                var dctReturnResult = stdOut.Split(';');
+                var statusFields = stdOut.Split(';');
                 string stdErr = stdErrTask.Result;
 
                 if (!string.IsNullOrEmpty(stdErr))
@@ -808,11 +806,11 @@ namespace RiMAP
                     log.Error("Error: " + stdOut + stdErr);
                 }
                 log.Info("rdbx read output: " + stdOut);
-                log.Info($@"     datacreated: {dctReturnResult[0]}, lastmod: {dctReturnResult[1]}, pointsclassified: {dctReturnResult[2]}, 
-                            ground: {dctReturnResult[3]}, build:{dctReturnResult[4]}, colour: {dctReturnResult[5]},
-                            noiseRemove: {dctReturnResult[6]}, waveforms: {dctReturnResult[7]}, classlist: {dctReturnResult[8]}, Project Type: {dctReturnResult[10]}, 
-                            Possible warnings: {dctReturnResult[11]}");
-                log.Debug("     TIME FROM PYTHON:: whole = " + dctReturnResult[9]);
+                log.Info($@"     datacreated: {statusFields[0]}, lastmod: {statusFields[1]}, pointsclassified: {statusFields[2]}, 
+                            ground: {statusFields[3]}, build:{statusFields[4]}, colour: {statusFields[5]},
+                            noiseRemove: {statusFields[6]}, waveforms: {statusFields[7]}, classlist: {statusFields[8]}, Project Type: {statusFields[10]}, 
+                            Possible warnings: {statusFields[11]}");
+                log.Debug("     TIME FROM PYTHON:: whole = " + statusFields[9]);
 
                 log.Info(@"__Read RDB Status Done__");
                 return stdOut;
@@ -913,21 +911,21 @@ namespace RiMAP
                 // Fields 0-4 of the script output are date, start altitude, stop altitude, mean
                 // altitude and distance. Each number is parsed with the invariant culture. A
                 // missing field or a bad number throws and is reported below.
-                string test = ",";
-                string[] dctReturnResult = System.Text.RegularExpressions.Regex.Split(output.Trim(), test);
+                string separator = ",";
+                string[] pofxFields = System.Text.RegularExpressions.Regex.Split(output.Trim(), separator);
                 // pull out datetime
-                string stringDate = dctReturnResult[0];
+                string stringDate = pofxFields[0];
                 // pull out altitude START
-                string stringAltStart = dctReturnResult[1];
+                string stringAltStart = pofxFields[1];
                 var altStartdub = double.Parse(stringAltStart, CultureInfo.InvariantCulture);
                 // pull out altitude STOP
-                string stringAltStop = dctReturnResult[2];
+                string stringAltStop = pofxFields[2];
                 var altStopdub = double.Parse(stringAltStop, CultureInfo.InvariantCulture);
                 // pull out altitude AVE
-                string stringAltAverage = dctReturnResult[3];
+                string stringAltAverage = pofxFields[3];
                 var altAveragedub = double.Parse(stringAltAverage, CultureInfo.InvariantCulture);
                 // pull out distance
-                string stringRpofxDistance = dctReturnResult[4];
+                string stringRpofxDistance = pofxFields[4];
                 var rpofxDistance = double.Parse(stringRpofxDistance, CultureInfo.InvariantCulture);
                 log.Debug(@" capture distance of this scan record: " + rpofxDistance);
 
@@ -943,35 +941,35 @@ namespace RiMAP
                 log.Debug("!!TIMING FOR READING RDBX STATUS INFO::: " + tsRdbStatusRead.TotalMilliseconds);
                 // check if data was returned
                 if (string.IsNullOrEmpty(responseFromRdbStatus)) { throw new Exception("An Error occured while reading from the rdbx status."); }
-                string daTest = ";";
-                string[] dctReturnResultRdbStatus = System.Text.RegularExpressions.Regex.Split(responseFromRdbStatus.Trim(), daTest);
+                string rdbStatusSeparator = ";";
+                string[] rdbStatusFields = System.Text.RegularExpressions.Regex.Split(responseFromRdbStatus.Trim(), rdbStatusSeparator);
                 // pull out data created date
-                string dataCreated = dctReturnResultRdbStatus[0];
+                string dataCreated = rdbStatusFields[0];
                 // pull out lastmod
-                string lastMod = dctReturnResultRdbStatus[1];
+                string lastMod = rdbStatusFields[1];
                 // pull out pointsClassified
-                int pointsClassified = int.Parse(dctReturnResultRdbStatus[2], CultureInfo.InvariantCulture);
+                int pointsClassified = int.Parse(rdbStatusFields[2], CultureInfo.InvariantCulture);
                 // pull out ground
-                int ground = int.Parse(dctReturnResultRdbStatus[3], CultureInfo.InvariantCulture);
+                int ground = int.Parse(rdbStatusFields[3], CultureInfo.InvariantCulture);
                 // pull out build
-                int build = int.Parse(dctReturnResultRdbStatus[4], CultureInfo.InvariantCulture);
+                int build = int.Parse(rdbStatusFields[4], CultureInfo.InvariantCulture);
                 // pull out colour
-                int color = int.Parse(dctReturnResultRdbStatus[5], CultureInfo.InvariantCulture);
+                int color = int.Parse(rdbStatusFields[5], CultureInfo.InvariantCulture);
                 // pull out noiseRemoval
-                int noiseRemoval = int.Parse(dctReturnResultRdbStatus[6], CultureInfo.InvariantCulture);
+                int noiseRemoval = int.Parse(rdbStatusFields[6], CultureInfo.InvariantCulture);
                 // pull out waveforms
-                string stringWaveforms = dctReturnResultRdbStatus[7];
+                string stringWaveforms = rdbStatusFields[7];
                 int waveforms = int.Parse(stringWaveforms, CultureInfo.InvariantCulture);
                 // pull out classlist
-                string s_classList = dctReturnResultRdbStatus[8];
+                string s_classList = rdbStatusFields[8];
 
                 //Get Project type
-                if (!string.IsNullOrEmpty(dctReturnResultRdbStatus[10]))
+                if (!string.IsNullOrEmpty(rdbStatusFields[10]))
                 {
                     // Keeps the first three characters of the trimmed field. A shorter value
                     // throws and fails the whole record. Each record with a non-empty field
                     // overwrites the module-wide value, so the last one read wins.
-                    MainModule.ProjectType = dctReturnResultRdbStatus[10].Trim().Substring(0, 3);
+                    MainModule.ProjectType = rdbStatusFields[10].Trim().Substring(0, 3);
                     log.Debug("Project Type was updated to " + MainModule.ProjectType);
                 }
                 //Get Waveform status
@@ -1020,12 +1018,12 @@ namespace RiMAP
             // LONGITUDE; LATITUDE; ALTITUDE" lines. Every failure is caught, so callers see one
             // only as Item1 false with the default strings.
             bool readTest;
-            var outputString1 = "";
-            var outputString2 = "0";
-            var outputString3 = "0";
-            double outputString4 = 0;
+            var readSummary = "";
+            var firstAltitude = "0";
+            var lastAltitude = "0";
+            double meanAltitude = 0;
             List<double> listOfscanPointAltitudes = new List<double>();
-            string outputString5 = "0";
+            string lastRecordValue = "0";
             try
             {
                 string pofPath = record.RDBPofxIndiPath;
@@ -1057,7 +1055,7 @@ namespace RiMAP
                         var hdVersionMinor = binReader.ReadUInt16().ToString();
                         uint intOffsetInBytes = binReader.ReadUInt32();
 
-                        outputString1 = outputString1 + "version " + hdVersionMajor + "." + hdVersionMinor;
+                        readSummary = readSummary + "version " + hdVersionMajor + "." + hdVersionMinor;
 
                         //part of newer pof file specs, not needed for 1617 apparently.
                         binReader.BaseStream.Position = 41;//40 bytes in BI including fitting padding of 1 byte
@@ -1093,7 +1091,7 @@ namespace RiMAP
                             // This is overwritten on every pass, so it ends as the eighth double
                             // of the last sampled record. ReadPofRdbAsync parses this value
                             // (Item5) as the scan distance.
-                            outputString5 = intensity;
+                            lastRecordValue = intensity;
                             listOfscanPointAltitudes.Add(elevation);
                             //next record
                             intOffsetInBytes += (64 * pointCountFactor);
@@ -1104,8 +1102,8 @@ namespace RiMAP
 
                         System.Diagnostics.Stopwatch stopwatch4Write = new Stopwatch();
                         stopwatch4Write.Start();
-                        outputString1 = outputString1 + "This many read: " + Counter;
-                        outputString1 = outputString1 + "\\n " + tempFile;
+                        readSummary = readSummary + "This many read: " + Counter;
+                        readSummary = readSummary + "\\n " + tempFile;
                         // The whole text is built in memory and written in one call, which
                         // replaces any content already in the temp file.
                         File.WriteAllText(tempFile, stringBuilderPointValue.ToString());
@@ -1120,28 +1118,28 @@ namespace RiMAP
                         // If no record was read (the offset is at or past the file length), the
                         // list is empty and index 0 throws. The catch then returns false with the
                         // "0" defaults.
-                        outputString2 = listOfscanPointAltitudes[0].ToString();
-                        outputString3 = listOfscanPointAltitudes[listOfscanPointAltitudes.Count - 1].ToString();
+                        firstAltitude = listOfscanPointAltitudes[0].ToString();
+                        lastAltitude = listOfscanPointAltitudes[listOfscanPointAltitudes.Count - 1].ToString();
                         // This is the mean of the sampled altitudes only. Example: 100, 110 and
                         // 120 give 110.
-                        outputString4 = listOfscanPointAltitudes.Sum() / listOfscanPointAltitudes.Count;
+                        meanAltitude = listOfscanPointAltitudes.Sum() / listOfscanPointAltitudes.Count;
                         stopwatch4Write.Stop();
                         TimeSpan ts = stopwatch4Write.Elapsed;
 
                         st.Stop();
                         TimeSpan ts2 = st.Elapsed;
 
-                        var dctReturnResult = $"Record position: {intOffsetInBytes}; point factor: {pointCountFactor}; base length: {BasePosition}; count: {Counter}; size of pof file: {filelength}; calculated average alt: {outputString4}";
+                        var readReport = $"Record position: {intOffsetInBytes}; point factor: {pointCountFactor}; base length: {BasePosition}; count: {Counter}; size of pof file: {filelength}; calculated average alt: {meanAltitude}";
 
                         log.Debug($"Read pof to {tempFile} of size {tempFile.Length}");
-                        return Tuple.Create<bool, string, string, string, string, string>(readTest, outputString2, outputString3, outputString4.ToString(), outputString5, dctReturnResult);
+                        return Tuple.Create<bool, string, string, string, string, string>(readTest, firstAltitude, lastAltitude, meanAltitude.ToString(), lastRecordValue, readReport);
                     }
                 }
             }
             catch (Exception ex)
             {
                 readTest = false;
-                return Tuple.Create<bool, string, string, string, string, string>(readTest, outputString2, outputString3, outputString4.ToString(), "0", ex.Message + "Additionally: " + outputString1);
+                return Tuple.Create<bool, string, string, string, string, string>(readTest, firstAltitude, lastAltitude, meanAltitude.ToString(), "0", ex.Message + "Additionally: " + readSummary);
             }
         }
 
@@ -1351,11 +1349,11 @@ namespace RiMAP
                         stopWatchReadPof.Stop();
                         TimeSpan ts = stopWatchReadPof.Elapsed;
 
-                        string dctReturnResult = $"Record position: {intOffsetInBytes}; point factor: {pointCountFactor}; base length: {BasePosition}; count: {Counter}; size of pof file: {filelength}";
+                        string readSummary = $"Record position: {intOffsetInBytes}; point factor: {pointCountFactor}; base length: {BasePosition}; count: {Counter}; size of pof file: {filelength}";
 
                         bool readTest = true;
                         log.Info("___Read POF Binary Distance___");
-                        return Tuple.Create<bool, double, string>(readTest, outputDouble, dctReturnResult);
+                        return Tuple.Create<bool, double, string>(readTest, outputDouble, readSummary);
                     }
                 }
             }

@@ -111,8 +111,8 @@ namespace RiMAP
                     // conversion. Example: 60 degrees at an altitude of 100 gives tan(30 degrees)
                     // = 0.5774, so the buffer is about 57.74.
                     var radians = 0.017453292519943295d * (degInput / 2);
-                    var xplus1 = Math.Tan(radians);
-                    log.Info($"Buffer angle for {scannerDescription.ScannerType} is {degInput} degrees or {radians.ToString()} radians. Tan of rad = {xplus1.ToString()} * {scanAveAlt.ToString()}");
+                    var tanHalfAngle = Math.Tan(radians);
+                    log.Info($"Buffer angle for {scannerDescription.ScannerType} is {degInput} degrees or {radians.ToString()} radians. Tan of rad = {tanHalfAngle.ToString()} * {scanAveAlt.ToString()}");
                     var bufferDist = Math.Tan(radians) * scanAveAlt;
                     log.Info($"Buffer distance for {scannerDescription.ScannerType} is {bufferDist} in {scannerDescription.ScannerBufferUnit}");
                     log.Info("_Calculate Buffer Distance Done_");
@@ -200,14 +200,13 @@ namespace RiMAP
                     var rdbxTs = TimeSpan.Parse(sr.ScanDuration);
                     scanRecdur += rdbxTs;
                 }
-                double sumOfRdbxScanLength = scanReclength; ;
                 // Example: record A with rdbx lengths 1000 and 1200 averages 1100. Record B with
                 // one rdbx of 500 averages 500. The stored total is 1600.
-                double avgRdbxScanLength = sumOfRdbxScanLength / scanCount;
+                double avgRdbxScanLength = scanReclength / scanCount;
 
                 avgScanRecDist.Add(scanRecordKey.Key, avgRdbxScanLength);
 
-                log.Info($" Record {scanRecordKey.Key} references {scanCount} rdbx's with a total distance of {sumOfRdbxScanLength} and an average distance of {avgRdbxScanLength} for the Record");
+                log.Info($" Record {scanRecordKey.Key} references {scanCount} rdbx's with a total distance of {scanReclength} and an average distance of {avgRdbxScanLength} for the Record");
 
                 var avgRdbxScanRecDur = TimeSpan.FromMilliseconds(scanRecdur.TotalMilliseconds / scanCount);
                 avgScanRecDur.Add(scanRecordKey.Key, avgRdbxScanRecDur);
@@ -818,7 +817,7 @@ namespace RiMAP
                     return null;
                 }
 
-                List<PortalItem> NumberofFSInFolder = new List<PortalItem>();
+                List<PortalItem> featureServicesInFolder = new List<PortalItem>();
                 var userName = portal.GetSignOnUsername();
                 log.Debug("Portal User: " + userName);
 
@@ -826,7 +825,7 @@ namespace RiMAP
 
                 int i = 0, portalitemscount = userContent.PortalItems.Count;
 
-                NumberofFSInFolder = FolderContent.Where(item => item.Type == "Feature Service").ToList();
+                featureServicesInFolder = FolderContent.Where(item => item.Type == "Feature Service").ToList();
 
                 foreach (var item in FolderContent)
                 {
@@ -911,7 +910,7 @@ namespace RiMAP
                 }
 
                 // in case when zero FS items are present in the folder, this code will return and prevent the other zero FS features from causing a problem.
-                if (NumberofFSInFolder.Count() == 0)
+                if (featureServicesInFolder.Count() == 0)
                 {
                     log.Warn("No Items found in Portal folder. Return.");
                     return null;
@@ -995,7 +994,7 @@ namespace RiMAP
                 {
                     if (lyr.name == FSlayerName)
                     {
-                        result = (int)lyr.id;
+                        result = lyr.id;
                         break;
                     }
                 }
@@ -1006,7 +1005,7 @@ namespace RiMAP
                 {
                     if (lyr.name.Contains(FSlayerName))
                     {
-                        result = (int)lyr.id;
+                        result = lyr.id;
                         break;
                     }
                 }
@@ -1406,30 +1405,30 @@ namespace RiMAP
                             int numProcScanData = (int)attributes.SelectToken("numprocessedscandata");
                             log.Debug($"{numProcScanData}");
 
-                            int ashint;
+                            int visibleInDashboard;
                             try
                             {
                                 // Casting a missing token to int throws ArgumentNullException,
                                 // which triggers the retry with the other spelling. A token that
                                 // holds JSON null throws ArgumentException instead and is not
                                 // retried.
-                                ashint = (int)attributes.SelectToken("visibleindashboard");
+                                visibleInDashboard = (int)attributes.SelectToken("visibleindashboard");
                             }
                             catch (ArgumentNullException)
                             {
-                                ashint = (int)attributes.SelectToken("VisibleInDashboard");
+                                visibleInDashboard = (int)attributes.SelectToken("VisibleInDashboard");
                             }
-                            log.Debug($"{ashint}");
+                            log.Debug($"{visibleInDashboard}");
 
 
-                            int askint;
+                            int visibleInSearcher;
                             try
                             {
-                                askint = (int)attributes.SelectToken("visibleinsearcher");
+                                visibleInSearcher = (int)attributes.SelectToken("visibleinsearcher");
                             }
                             catch (ArgumentNullException)
                             {
-                                askint = (int)attributes.SelectToken("VisibleInSearcher");
+                                visibleInSearcher = (int)attributes.SelectToken("VisibleInSearcher");
                             }
 
                             project.Id = id;
@@ -1438,8 +1437,8 @@ namespace RiMAP
                             project.ProjectName = projName;
                             project.ProjectType = projType;
                             project.RppLastModifiedDateTime = rppLastModDateString;
-                            project.AvInProjectsDash = ashint;
-                            project.AvInSearcher = askint;
+                            project.AvInProjectsDash = visibleInDashboard;
+                            project.AvInSearcher = visibleInSearcher;
 
                             // On Enterprise the trajectory ProjectId is matched as an uppercase
                             // GUID in braces.
@@ -1488,31 +1487,31 @@ namespace RiMAP
                             var rppLastModDateString = UTCformattedDate.ToString();
                             int numProcScanData = (int)attributes.SelectToken("NumProcessedScanData");
 
-                            int ashint;
+                            int visibleInDashboard;
                             try
                             {
                                 log.Debug("VisibleInDashboard used");
                                 // The online branch tries the mixed-case name first and falls back
                                 // to lowercase. This is the reverse of the Enterprise branch.
-                                ashint = (int)attributes.SelectToken("VisibleInDashboard");
+                                visibleInDashboard = (int)attributes.SelectToken("VisibleInDashboard");
                             }
                             catch (ArgumentNullException)
                             {
                                 log.Debug("visibleindashboard used");
-                                ashint = (int)attributes.SelectToken("visibleindashboard");
+                                visibleInDashboard = (int)attributes.SelectToken("visibleindashboard");
                             }
 
 
-                            int askint;
+                            int visibleInSearcher;
                             try
                             {
                                 log.Debug("VisibleInSearcher used");
-                                askint = (int)attributes.SelectToken("VisibleInSearcher");
+                                visibleInSearcher = (int)attributes.SelectToken("VisibleInSearcher");
                             }
                             catch (ArgumentNullException)
                             {
                                 log.Debug("visibleinsearcher used");
-                                askint = (int)attributes.SelectToken("visibleinsearcher");
+                                visibleInSearcher = (int)attributes.SelectToken("visibleinsearcher");
                             }
 
                             project.Id = id;
@@ -1521,8 +1520,8 @@ namespace RiMAP
                             project.ProjectName = projName;
                             project.ProjectType = projType;
                             project.RppLastModifiedDateTime = rppLastModDateString;
-                            project.AvInProjectsDash = ashint;
-                            project.AvInSearcher = askint;
+                            project.AvInProjectsDash = visibleInDashboard;
+                            project.AvInSearcher = visibleInSearcher;
 
                             var requestParams = new List<KeyValuePair<string, string>>
                             {
@@ -1745,7 +1744,6 @@ namespace RiMAP
                     else
                         i = 0;
                 }
-                string jsonString = JsonConvert.SerializeObject(TheFinalList);
             }
             catch (Exception ex)
             {
@@ -1764,7 +1762,7 @@ namespace RiMAP
         internal static async Task<List<Dictionary<string, string>>> CreateProjectTrajColorListWithAPI(FeatureClass trajDestination, CancelableProgressor cp)
         {
             List<Dictionary<string, string>> TheFinalList = new List<Dictionary<string, string>>();
-            List<string> projectIdList = new List<string>();
+            List<string> projectNameList = new List<string>();
             try
             {
                 cp.Value += 1;
@@ -1777,13 +1775,13 @@ namespace RiMAP
                             using (Row record = rowCursor.Current)
                             {
                                 string projectName = record["ProjectName"].ToString();
-                                if (!projectIdList.Contains(projectName))
-                                    projectIdList.Add(projectName);
+                                if (!projectNameList.Contains(projectName))
+                                    projectNameList.Add(projectName);
                             }
                         }
                     }
                     var i = 0;
-                    foreach (var item in projectIdList)
+                    foreach (var item in projectNameList)
                     {
                         Dictionary<string, string> TheDict = new Dictionary<string, string>();
                         TheDict.Add("key", (item).Replace("{", "").Replace("}", ""));
@@ -1795,7 +1793,6 @@ namespace RiMAP
                         else
                             i = 0;
                     }
-                    string jsonString = JsonConvert.SerializeObject(TheFinalList);
                 }, cp);
             }
             catch (Exception ex)
@@ -1814,7 +1811,7 @@ namespace RiMAP
         internal static async Task<List<Dictionary<string, string>>> CreateProjectTrajColorList(CancelableProgressor cp)
         {
             List<Dictionary<string, string>> TheFinalList = new List<Dictionary<string, string>>();
-            List<string> projectIdList = new List<string>();
+            List<string> projectNameList = new List<string>();
             try
             {
                 cp.Value += 1;
@@ -1855,14 +1852,14 @@ namespace RiMAP
                     {
                         pName = (string)attributes.SelectToken("projectname");
                     }
-                    if (!projectIdList.Contains(pName))
+                    if (!projectNameList.Contains(pName))
                     {
-                        projectIdList.Add(pName);
+                        projectNameList.Add(pName);
                     }
                 }
 
                 var i = 0;
-                foreach (var item in projectIdList)
+                foreach (var item in projectNameList)
                 {
                     Dictionary<string, string> TheDict = new Dictionary<string, string>();
                     TheDict.Add("key", (item).Replace("{", "").Replace("}", ""));
@@ -1874,7 +1871,6 @@ namespace RiMAP
                     else
                         i = 0;
                 }
-                string jsonString = JsonConvert.SerializeObject(TheFinalList);
             }
             catch (Exception ex)
             {
@@ -2044,8 +2040,7 @@ namespace RiMAP
                 var output = await myClient.PostAsync(requestUrl, requestContent);
                 if (output.StatusCode == HttpStatusCode.OK && (output.Content != null))
                 {
-                    var responseString = output.Content.ReadAsStringAsync().Result;
-                    response = responseString;
+                    response = output.Content.ReadAsStringAsync().Result;
                 }
 
             }

@@ -75,19 +75,19 @@ public class rppProject : PropertyChangedBase, IEnumerable
             {
                 // A field that fails to parse leaves its value at 0. The row is still kept, with
                 // that coordinate or altitude set to 0.
-                int id = 0; double lat = 0, lon = 0, alt = 0;
+                int id = 0; double x = 0, y = 0, alt = 0;
                 // A row with fewer than four fields makes the indexing below throw
                 // IndexOutOfRangeException.
                 string[] fields = csvParse.ReadFields();
 
                 int.TryParse(fields[0], out id); // Row id
-                double.TryParse(fields[2], out lat);
-                double.TryParse(fields[1], out lon);
+                double.TryParse(fields[2], out x);
+                double.TryParse(fields[1], out y);
                 double.TryParse(fields[3], out alt);
 
                 // Coordinate3D takes (x, y, z), so field 2 becomes X and field 1 becomes Y. For
                 // example, the row "7,48.2,16.3,410" gives X 16.3, Y 48.2 and Z 410.
-                var pair = new Coordinate3D(lat, lon, alt);
+                var pair = new Coordinate3D(x, y, alt);
                 ids.Add(id);
                 coords.Add(pair);
             }

@@ -173,17 +173,17 @@ public class rppTrajectory : PropertyChangedBase, IEnumerable
 
             while (!csvParse.EndOfData)
             {
-                int id = 0; double lat = 0, lon = 0, alt = 0;
+                int id = 0; double x = 0, y = 0, alt = 0;
                 string[] fields = csvParse.ReadFields();
 
                 int.TryParse(fields[0], out id); // Row id
-                double.TryParse(fields[2], out lat);
-                double.TryParse(fields[1], out lon);
+                double.TryParse(fields[2], out x);
+                double.TryParse(fields[1], out y);
                 double.TryParse(fields[3], out alt);
 
                 // Field 2 becomes X and field 1 becomes Y. For example, "3,48.2,16.3,410" gives
                 // (16.3, 48.2, 410).
-                var pair = new Coordinate3D(lat, lon, alt);
+                var pair = new Coordinate3D(x, y, alt);
                 ids.Add(id);
                 coords.Add(pair);
             }
