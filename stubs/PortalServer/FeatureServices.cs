@@ -97,7 +97,7 @@ namespace PortalStandIn
                 return Error(400, "'layerDefs' parameter is invalid");
             }
             bool countOnly = fields["returnCountOnly"] == "true";
-            bool geometry = fields["returnGeometry"] != "false";
+            bool returnGeometry = fields["returnGeometry"] != "false";
             JArray layers = new JArray();
             foreach (KeyValuePair<string, string> definition in definitions)
             {
@@ -120,7 +120,7 @@ namespace PortalStandIn
                     layers.Add(new JObject { ["id"] = layer.Id, ["count"] = rows.Count });
                     continue;
                 }
-                JArray features = new JArray(rows.Select(r => geometry && r["geometry"]?.Type == JTokenType.Object ? r.DeepClone() : new JObject { ["attributes"] = r["attributes"].DeepClone() }));
+                JArray features = new JArray(rows.Select(r => returnGeometry && r["geometry"]?.Type == JTokenType.Object ? r.DeepClone() : new JObject { ["attributes"] = r["attributes"].DeepClone() }));
                 layers.Add(new JObject { ["id"] = layer.Id, ["objectIdFieldName"] = layer.ObjectIdField, ["globalIdFieldName"] = layer.GlobalIdField, ["geometryType"] = layer.GeometryType, ["features"] = features });
             }
             return new JObject { ["layers"] = layers };

@@ -127,8 +127,8 @@ namespace ProHost
             {
                 Exception inner = ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
                 string file = (inner as FileNotFoundException)?.FileName ?? string.Empty;
-                string wpf = file.StartsWith("Presentation") || file.StartsWith("Microsoft.VisualBasic.Forms") ? "reaches WPF / Windows Forms, not run here: " : "failed: ";
-                Console.WriteLine($"{name}: {wpf}{inner.GetType().Name}: {inner.Message.Split('\n')[0].Trim()}");
+                string outcome = file.StartsWith("Presentation") || file.StartsWith("Microsoft.VisualBasic.Forms") ? "reaches WPF / Windows Forms, not run here: " : "failed: ";
+                Console.WriteLine($"{name}: {outcome}{inner.GetType().Name}: {inner.Message.Split('\n')[0].Trim()}");
             }
         }
 

@@ -13,7 +13,7 @@ namespace RiMAP.Tests
     /// </summary>
     public class PofTests : IDisposable
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "rimap-t1-" + Guid.NewGuid().ToString("N"));
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "rimap-pof-" + Guid.NewGuid().ToString("N"));
 
         public PofTests()
         {

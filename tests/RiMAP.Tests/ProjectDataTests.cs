@@ -14,7 +14,7 @@ namespace RiMAP.Tests
     /// </summary>
     public class ProjectDataTests : IDisposable
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "rimap-t1-" + Guid.NewGuid().ToString("N"));
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "rimap-projectdata-" + Guid.NewGuid().ToString("N"));
 
         public ProjectDataTests()
         {

@@ -73,8 +73,8 @@ namespace ArcGIS.Core.Data
         {
             lock (GdbStore.Sync)
             {
-                int oid = Data.IndexOf(FieldType.OID);
-                var ids = selectionOption == SelectionOption.Empty ? new List<long>() : Matching(queryFilter).Select(v => Convert.ToInt64(v[oid])).ToList();
+                int oidIndex = Data.IndexOf(FieldType.OID);
+                var ids = selectionOption == SelectionOption.Empty ? new List<long>() : Matching(queryFilter).Select(v => Convert.ToInt64(v[oidIndex])).ToList();
                 if (selectionOption == SelectionOption.OnlyOne && ids.Count > 1)
                     ids = ids.Take(1).ToList();
                 return new Selection(ids);

@@ -31,7 +31,7 @@ namespace ArcGIS.Core.Geometry
 
         internal static SpatialReference Get(int wkid)
         {
-            // 102100 and 102113 are the older ids of Web Mercator.
+            // 102100, 102113 and 900913 are the older ids of Web Mercator.
             if (wkid == 102100 || wkid == 102113 || wkid == 900913)
                 wkid = 3857;
             lock (_known)
