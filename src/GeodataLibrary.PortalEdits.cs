@@ -154,6 +154,8 @@ namespace RiMAP
                                 using (Row row = rc.Current)
                                 {
                                     long oid = row.GetObjectID();
+                                    // Only rows whose ObjectID came from localProjects are read,
+                                    // converted and added to the adds arrays.
                                     if (!addOIDs.Contains(oid)) continue;
                                     Guid gid = row.GetGlobalID();
                                     string projectname = row[tbProjectDef.FindField("ProjectName")].ToString();
@@ -320,21 +322,16 @@ namespace RiMAP
                                         trajectories.Add(trajectoryFeatureDef);
                                     }
 
-                                    // Only rows whose ObjectID came from localProjects are read,
-                                    // converted and added to the adds arrays, and a project's
-                                    // extent, trajectories, overview and location go in together
-                                    // or not at all.
-                                    if (addOIDs.Contains(oid))
+                                    // A project's extent, trajectories, overview and location go
+                                    // in together or not at all.
+                                    addsExtent.Add(featureExtent);
+                                    foreach (JObject feat in trajectories)
                                     {
-                                        addsExtent.Add(featureExtent);
-                                        foreach (JObject feat in trajectories)
-                                        {
-                                            addsTraj.Add(feat);
-                                        }
-                                        addsOverview.Add(overviewFeatureDef);
-                                        addsProject.Add(projectdef);
-                                        addsLocation.Add(locationFeatureDef);
+                                        addsTraj.Add(feat);
                                     }
+                                    addsOverview.Add(overviewFeatureDef);
+                                    addsProject.Add(projectdef);
+                                    addsLocation.Add(locationFeatureDef);
                                 }
                             }
                             // This leaves the queued lambda once the cursor is exhausted.
