@@ -149,7 +149,7 @@ namespace RiMAP
         /// refreshes the project and trajectory counts. The module variables are always taken from
         /// the saved settings, not from any unsaved in-memory selection.
         /// </summary>
-        internal static async void SetMainModuleVariables()
+        internal static async Task SetMainModuleVariables()
         {
             log.Debug(".Set Main Module Variables.");
             try

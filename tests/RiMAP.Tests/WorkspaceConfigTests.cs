@@ -123,12 +123,17 @@ namespace RiMAP.Tests
             Assert.True(MainModule.HandelSavedSettings());
 
             // Then the module variables are set from it, as OnProjectOpened and ActivateStates go on.
-            MainModule.SetMainModuleVariables();
+            await MainModule.SetMainModuleVariables();
             Assert.Equal(gdb, MainModule.DBDict["RiMAP.gdb"]);
 
             MainModule.GeodatabasePath = string.Empty;
             MainModule.SetDBPathOnSelection("RiMAP.gdb");
             Assert.Equal(gdb, MainModule.GeodatabasePath);
+
+            // A workspace saved without a database leaves the path empty, which the geodatabase check can't take: the
+            // error fails the task that the callers drop, and no longer leaves an async void method to bring the host down.
+            Settings.Default.RiMAP_SelectedDatabase_Path = "";
+            await Assert.ThrowsAsync<ArgumentOutOfRangeException>(MainModule.SetMainModuleVariables);
         }
 
         [Fact]
