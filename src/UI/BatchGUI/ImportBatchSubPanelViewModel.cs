@@ -1481,8 +1481,8 @@ namespace RiMAP.UI.BatchGUI
 
                                 // PopulateLists has no per-project guard here. An exception from
                                 // it or from the import leaves the foreach, skips the remaining
-                                // projects and lands in the catch below; the finally block still
-                                // runs.
+                                // projects and lands in the catch below, which counts them as not
+                                // imported; the finally block still runs.
                                 await QueuedTask.Run(() =>
                                 {
                                     MainModule.PopulateLists();
@@ -1519,6 +1519,8 @@ namespace RiMAP.UI.BatchGUI
                 catch (Exception ex)
                 {
                     log.Error("An error was caught while processing the Batch: " + ex);
+                    // Every selected project not imported so far counts as not imported.
+                    failuresCount = (int)MaxPPProgressValue - batchProjNumber;
                 }
             }
             finally
