@@ -85,11 +85,13 @@ namespace RiMAP
             {
                 log.Debug("ITEM from list Module1.ListOfTrajectories: " + item.TrajName);
             }
+            int refKey = 0;
             try
             {
 
                 foreach (int key in MainModule.TrajNumbersReferencedList)
                 {
+                    refKey = key;
                     string pofxPathRef = string.Empty;
                     log.Debug($"Count of Traj Numbers Referenced List (count from 1): {MainModule.TrajNumbersReferencedList.Count}");
                     log.Debug($"using main trajectory (index number): {key} of {MainModule.TrajNumbersReferencedList.Count}");
@@ -112,10 +114,12 @@ namespace RiMAP
             catch (Exception e)
             {
                 log.Warn("warning stack..." + e);
-                // The catch returns only the entries added before the failure.
-                // ListOfTrajectories[0] is logged here, not added. An empty list makes this line
-                // throw out of the method.
+                // The catch returns the entries added before the failure, and ListOfTrajectories[0]
+                // for the key that failed unless an earlier key already uses it, so that it is not
+                // read twice; later keys are not looked up. An empty list makes this line throw
+                // out of the method.
                 var pofxPathRef = MainModule.ListOfTrajectories[0].POFxCurrentPath;
+                if (!outDict.ContainsValue(pofxPathRef)) outDict.Add(refKey, pofxPathRef);
                 log.Debug("that name was not in the list! Therefore we use the first item in the list instead which is: " + pofxPathRef);
                 log.Warn("Main trajectory to be used: " + MainModule.ListOfTrajectories[0].TrajName);
                 log.Debug("_Indentify Main Ref Trajectory_");

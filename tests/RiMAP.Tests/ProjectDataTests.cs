@@ -115,9 +115,13 @@ namespace RiMAP.Tests
         [Fact]
         public void IdentifyMainRefTrajectoryFallsBackWithTheEntriesFoundSoFar()
         {
-            // Key 2 names no trajectory: the catch returns only key 1, found before the failure.
+            // Key 2 names no trajectory: it gets the first trajectory, after key 1, found before the failure.
             SetTrajectories(new Dictionary<int, string> { { 1, "Traj 01-(a)" }, { 2, "Missing" } });
-            Assert.Equal(new Dictionary<int, string> { { 1, "p1" } }, RppLibrary.IdentifyMainRefTrajectory());
+            Assert.Equal(new Dictionary<int, string> { { 1, "p1" }, { 2, "p0" } }, RppLibrary.IdentifyMainRefTrajectory());
+
+            // When key 1 already uses the first trajectory, key 2 does not get it a second time.
+            MainModule.TrajNumbersReferencedDict[1] = "Other";
+            Assert.Equal(new Dictionary<int, string> { { 1, "p0" } }, RppLibrary.IdentifyMainRefTrajectory());
 
             // With no trajectories at all the fall-back itself throws.
             MainModule.ListOfTrajectories.Clear();
