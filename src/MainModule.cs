@@ -2435,6 +2435,7 @@ namespace RiMAP
                                             TrajStopTime = lasdataEndTime,
                                             // Get duration in seconds
                                             ScanDuration = RppLibrary.CaptureDuration(lasdataStartTime, lasdataEndTime),
+                                            AltAve = lasDataAveAltitude,
                                             StartGSpeed = lasDataStartGSpeed,
                                             StopGSpeed = lasDataStopGSpeed,
                                             AveGSpeed = lasDataAveGSpeed,
@@ -3798,6 +3799,7 @@ namespace RiMAP
                                             TrajStopTime = lasdataEndTime,
                                             // Get duration in seconds
                                             ScanDuration = RppLibrary.CaptureDuration(lasdataStartTime, lasdataEndTime),
+                                            AltAve = lasDataAveAltitude,
                                             StartGSpeed = lasDataStartGSpeed,
                                             StopGSpeed = lasDataStopGSpeed,
                                             AveGSpeed = lasDataAveGSpeed,
