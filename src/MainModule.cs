@@ -662,7 +662,7 @@ namespace RiMAP
             set
             {
                 _DMsyncAvailable = value;
-                DMProWindow.IsSyncValid = true;
+                DMProWindow.IsSyncValid = value;
             }
         }
         private static bool _DMsyncAvailable = false;
