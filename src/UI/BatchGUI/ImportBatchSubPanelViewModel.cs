@@ -1537,10 +1537,10 @@ namespace RiMAP.UI.BatchGUI
                 ShowProgress = false;
                 BatchLogAvailable = true;
 
-                // failuresCount covers both failed imports and duplicate-name skips, while
-                // batchProjNumber counts successes only. Example: 5 selected, 3 imported, 1 failed
-                // and 1 skipped gives "3 projects in the batch have been imported successfully. 2
-                // projects were not imported."
+                // failuresCount covers failed imports, duplicate-name skips and the projects an
+                // error left unimported, while batchProjNumber counts successes only. Example: 5
+                // selected, 3 imported, 1 failed and 1 skipped gives "3 projects in the batch have
+                // been imported successfully. 2 projects were not imported."
                 if (failuresCount > 0)
                 {
                     string importedText = "";
